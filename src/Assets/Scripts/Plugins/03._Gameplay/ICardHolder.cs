@@ -1,0 +1,6 @@
+using DisplayScripts;
+
+public interface ICardHolder
+{
+    public void ReplaceCard(AbstractCardDisplayer oldCard, AbstractCardDisplayer newCard){}
+}

@@ -1,0 +1,8 @@
+public class HealContext
+{
+    public CreatureInstance target;
+    public int healValue;
+    public int? recoveredHpAfterHeal;
+    public IEffectSource healingSource;
+    public bool isBecauseOfTaming;
+}

@@ -1,0 +1,26 @@
+using System.Threading.Tasks;
+
+public class CamouflageTokenEffect : AbstractTokenEffect, IReceiveDamageTrigger
+{
+    public UnityEngine.Localization.LocalizedString notificationContent;
+    public int reduceDamageTo;
+    public int BeforeReceiveDamagePriority => -10;
+
+    public async Task OnBeforeReceivedDamage(DamageContext damageContext)
+    {
+        if (damageContext.victim == TokenOwner)
+        {
+            if (damageContext.damageValue <= 0) return;
+            if (damageContext.victim.CurrentHealth <= 0) return;
+
+            damageContext.damageValue = reduceDamageTo;
+            await EffectsAPI.ShowDialogueMessageAfterCurrentAttackSequence(notificationContent);
+            await EffectsAPI.RemoveTokenInstance(TokenOwner, TokenInstance);
+        }
+    }
+
+    public Task OnAfterReceivedDamage(DamageContext damageContext)
+    {
+        return Task.CompletedTask;
+    }
+}
