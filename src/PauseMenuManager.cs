@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using UnityEngine.Localization;
 using DG.Tweening;
-using CreaturesAndSouls.Assets.Scripts.Tools;
 using System.Threading.Tasks;
 using UnityEngine.InputSystem.UI;
 using Cysharp.Threading.Tasks;

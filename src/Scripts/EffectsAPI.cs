@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Cysharp.Threading.Tasks;
 using DisplayScripts;
-using DisplayScripts.AfterAttackSequence;
 using UnityEngine;
 using UnityEngine.Localization.Settings;
 

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
-using Classic;
 using DG.Tweening;
 using DisplayScripts;
-using Localization;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.Localization;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Localization;
 using UnityEngine;
 using Sirenix.OdinInspector;
 using Sirenix.Serialization;

@@ -1,9 +1,5 @@
 using System;
 using AYellowpaper.SerializedCollections;
-using CustomLocalization.Runtime;
-using FoodMonsters;
-using FoodMonsters.Battle;
-using FoodMonsters.Battle.Troop.Enemy;
 using UnityEngine;
 using UnityEngine.Localization;
 

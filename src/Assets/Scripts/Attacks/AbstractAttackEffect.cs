@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using ScriptableObjects;
 using Sirenix.Serialization;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using System.Linq;
 using System.Threading.Tasks;
-using ScriptableObjects;
 using UnityEngine.Localization;
 
 public class AssimilateAttackEffect : AbstractAttackEffect

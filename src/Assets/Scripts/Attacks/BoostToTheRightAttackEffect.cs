@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using ScriptableObjects;
 
 public class BoostToTheRightAttackEffect : AbstractAttackEffect
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using ScriptableObjects;
 
 public class BurdenCarrierAttackEffect : AbstractAttackEffect
 {

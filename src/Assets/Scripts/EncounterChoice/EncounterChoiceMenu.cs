@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using DG.Tweening;
-using PlayerData;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Localization;

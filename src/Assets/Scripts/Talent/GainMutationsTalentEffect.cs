@@ -1,6 +1,5 @@
 using System.Linq;
 using System.Threading.Tasks;
-using Unity.VisualScripting;
 using UnityEngine;
 using UnityEngine.Localization;
 using static EffectsAPI;

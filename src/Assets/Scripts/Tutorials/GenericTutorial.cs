@@ -1,4 +1,3 @@
-using Scripts;
 using System.Linq;
 using System.Threading.Tasks;
 using Cysharp.Threading.Tasks;

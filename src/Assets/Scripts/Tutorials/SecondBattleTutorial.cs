@@ -1,4 +1,3 @@
-using Scripts;
 using System.Collections.Generic;
 using System.Linq;
 using Cysharp.Threading.Tasks;

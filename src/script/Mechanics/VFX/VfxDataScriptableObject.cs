@@ -1,4 +1,3 @@
-using Helpers.Variables;
 using Sirenix.OdinInspector;
 using UnityEngine;
 using Sirenix.Serialization;

@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using Cysharp.Threading.Tasks;
-using Talnerix_;
 using UnityEngine;
 using UnityEngine.Localization;
 using UnityEngine.Localization.SmartFormat.PersistentVariables;

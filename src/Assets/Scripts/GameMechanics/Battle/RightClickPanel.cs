@@ -3,7 +3,6 @@ using System.Linq;
 using Cysharp.Threading.Tasks;
 using DG.Tweening;
 using DisplayScripts;
-using Localization_and_Stats;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Localization;

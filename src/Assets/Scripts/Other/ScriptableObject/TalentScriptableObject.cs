@@ -1,9 +1,5 @@
 using System.Collections.Generic;
 using AYellowpaper.SerializedCollections;
-using CustomLocalization.Runtime;
-using DevionGames.GraphSystem.Converter;
-using FoodMonsters;
-using FoodMonsters.Battle;
 using UnityEngine;
 using UnityEngine.Localization;
 

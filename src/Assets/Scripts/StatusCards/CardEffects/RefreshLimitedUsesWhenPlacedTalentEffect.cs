@@ -1,5 +1,4 @@
 using System;
-using Unity.VisualScripting;
 using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.Localization;

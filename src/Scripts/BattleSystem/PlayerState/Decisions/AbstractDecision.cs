@@ -1,4 +1,3 @@
-using CodeMonkey.Utils;
 
 public abstract class AbstractDecision {
 

@@ -1,4 +1,3 @@
-using CodeMonkey.Utils;
 
 public class MoveCardInBoardDecision : AbstractDecision {
     public CreatureInstance creatureToMove;

@@ -1,4 +1,3 @@
-using CodeMonkey.Utils;
 using Cysharp.Threading.Tasks;
 
 public class RedoTurnDecision : AbstractDecision

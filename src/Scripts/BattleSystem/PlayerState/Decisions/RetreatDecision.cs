@@ -1,4 +1,3 @@
-using CodeMonkey.Utils;
 
 public class RetreatDecision : AbstractDecision
 {

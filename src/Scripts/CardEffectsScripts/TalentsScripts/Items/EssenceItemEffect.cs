@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using CombatMechanicScripts;
 using DisplayScripts;
 using UnityEngine;
 using UnityEngine.Localization;

@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using CombatMechanicScripts;
 using DisplayScripts;
 
 namespace CardEffectsScripts.TalentsScripts.Items

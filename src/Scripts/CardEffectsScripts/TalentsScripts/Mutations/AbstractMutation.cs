@@ -1,4 +1,3 @@
-using JetBrains.Annotations;
 using Sirenix.OdinInspector;
 using Sirenix.Serialization;
 

@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using DamageNumbersPro;
 using UnityEngine;
 
 public class ArmorTokenEffect : AbstractTokenEffect, IReceiveDamageTrigger

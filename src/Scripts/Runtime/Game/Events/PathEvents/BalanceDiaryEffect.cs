@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Cysharp.Threading.Tasks;
 using DisplayScripts;
-using DisplayScripts.Cards;
 using UnityEngine;
 using UnityEngine.Localization;
 using Random = UnityEngine.Random;

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Cysharp.Threading.Tasks;
-using DisplayScripts.Cards;
-using DisplayScripts.Transitions;
 using UnityEngine;
 using UnityEngine.Localization;
 

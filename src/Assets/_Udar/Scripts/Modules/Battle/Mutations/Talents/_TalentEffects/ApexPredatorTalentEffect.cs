@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using Udar.LocalizationSystem;
 using UnityEngine.Localization;
 
 public class ApexPredatorTalentEffect : AbstractTalentEffect
