@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using TokenContextType = TokenContext.TokenContextType;
 
 public abstract class AbstractEffect : IBeforeRetreatTrigger, IBeforeAttackTrigger, IReceiveDamageTrigger, IEndTurnTrigger, ICreaturePlayedTrigger,
     IKillTrigger, IAttackDamageModifier, ISpeedModifier, ITokenModifier, IHealTrigger, IAttackPriorityModifier, IAttackSelectionBlockerModifier, IDeathTrigger, IUpdateTrigger,

@@ -34,6 +34,8 @@ public class BattleManager : MonoBehaviour
     public enum BattleProgress
     {
         WaitingForPlayers,
+        Default = WaitingForPlayers,
+        PremoveDecisions = WaitingForPlayers,
         TurnInProgress,
         BattleEnded
     }
@@ -546,14 +548,14 @@ public class BattleManager : MonoBehaviour
         await EnemyPlaceCardsToBoard();
     }
 
-    public List<T> GetAllTriggersInBoard<T>(bool includeTokens = true, bool includeTalents = true, bool includeItems = false) where T : class
+    public List<T> GetAllTriggersInBoard<T>(bool includeTokens = true, bool includeTalents = true, bool includeItems = false, bool canUseDisabledTalents = false) where T : class
     {
         List<T> triggers = new();
-        GetAllTriggersInBoardNonAlloc<T>(ref triggers, includeTokens, includeTalents, includeItems);
+        GetAllTriggersInBoardNonAlloc<T>(ref triggers, includeTokens, includeTalents, includeItems, canUseDisabledTalents);
         return triggers;
     }
 
-    void GetAllTriggersInBoardNonAlloc<T>(ref List<T> output, bool includeTokens = true, bool includeTalents = true, bool includeItems = false) where T : class
+    void GetAllTriggersInBoardNonAlloc<T>(ref List<T> output, bool includeTokens = true, bool includeTalents = true, bool includeItems = false, bool canUseDisabledTalents = false) where T : class
     {
         if (output == null)
             output = new List<T>();
@@ -562,7 +564,7 @@ public class BattleManager : MonoBehaviour
 
         foreach (var triggerOwner in BattleState.GetAllBoardCreatures())
         {
-            output.AddRange(triggerOwner.GetTriggers<T>(includeTokens, includeTalents));
+            output.AddRange(triggerOwner.GetTriggers<T>(includeTokens, includeTalents, canUseDisabledTalents));
         }
 
         if (includeItems)
@@ -1688,7 +1690,7 @@ public class BattleManager : MonoBehaviour
         }
         
         BattleState.BattleHistory.RegisterDialogue(effectMessage.message, effectMessage.source);
-        await DialogueBoxManager.Instance.ShowDialogueBoxWithText(effectMessage.message);
+        await DialogueBoxManager.Instance.ShowDialogueBoxWithText(effectMessage.message, true);
     }
 
     public async Task<bool> UseItemOnCreature(ItemInstance item, CreatureInstance target)

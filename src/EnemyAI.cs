@@ -31,7 +31,7 @@ public class EnemyAI : MonoBehaviour
         // if in editor
         if (Application.isEditor && Input.GetKeyDown(KeyCode.N))
         {
-            DecisionManager.Instance.RequestEndTurn();
+            DecisionManager.Instance.RequestEndTurn(false);
         }
     }
     
@@ -171,7 +171,7 @@ public class EnemyAI : MonoBehaviour
         await MoveCreaturesToDesiredPosition();
         if (!disableEnemyEndTurn)
         {
-            DecisionManager.Instance.RequestEndTurn();
+            DecisionManager.Instance.RequestEndTurn(false);
         }
     }
     

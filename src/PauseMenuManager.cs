@@ -257,13 +257,13 @@ public class PauseMenuManager : MonoBehaviour
 
     public async void QuitToTitleScreen()
     {
-        await FadeManager.FadeIn();
+        await FadeManager.FadeIn(0.5f);
         SceneManager.LoadScene(titleScene.BuildIndex);
     }
 
     public async void ReloadMapScene()
     {
-        await FadeManager.FadeIn();
+        await FadeManager.FadeIn(0.5f);
         SceneManager.LoadScene(mapScene.BuildIndex);
     }
     

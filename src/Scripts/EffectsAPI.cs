@@ -841,7 +841,7 @@ public class EffectsAPI
         return Task.CompletedTask;
     }
 
-    public async Task MoveCardToOtherSlot(CreatureInstance creatureInstance, int newSlotId, bool skipAnimation)
+    public async Task MoveCardToOtherSlot(CreatureInstance creatureInstance, int newSlotId, bool skipAnimation = false)
     {
         await _BattleManager.MoveCardToOtherSlot(creatureInstance, newSlotId, skipAnimation);
     }
@@ -861,7 +861,7 @@ public class EffectsAPI
     }
 
     public static void AddRandomCurseToCreature(CreatureInstance creature,
-        SeededNumberGenerator _seededNumberGenerator)
+        SeededNumberGenerator _seededNumberGenerator = null)
     {
         DiaryEventAPI.AddRandomCurseToCreature(creature, _seededNumberGenerator);
     }

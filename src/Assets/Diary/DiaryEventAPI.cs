@@ -29,7 +29,7 @@ public class DiaryEventAPI
         return GetPlayerItems().Where(x =>
         {
             var food = x.ItemData.itemEffect as FoodItemEffect;
-            return food != null && food.canTame && food.alimentationType != FoodItemEffect.AlimentationData.AlimentationType.Gain;
+            return food != null && food.canTame && food.alimentationType != Alimentation.Type.NoAlimentation;
         }).ToList();
     }
     

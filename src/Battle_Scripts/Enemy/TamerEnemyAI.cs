@@ -251,7 +251,7 @@ public class TamerEnemyAI : MonoBehaviour
         
         await UniTask.Delay(300);
         await HasDialogueBoxBeenHiddenForLong();
-        DecisionManager.Instance.RequestEndTurn(redirectEnd: false);
+        DecisionManager.Instance.RequestEndTurn(isPlayer1: false);
         Debug.Log("TamerEnemyAI: finished choosing actions");
     }
     
@@ -612,7 +612,7 @@ public class TamerEnemyAI : MonoBehaviour
             await UniTask.Delay(250);
             {
                 await UniTask.Delay(250);
-                await InventoryDisplayManager.EnemyInstance.ForceUseItemOnCreature(itemAndTarget.Key, itemAndTarget.Value);
+                await InventoryDisplayManager.EnemyInstance.ForceUseItemOnCreature(itemAndTarget.Key, itemAndTarget.Value, false);
             }
             await UniTask.Delay(600);
         }
@@ -779,7 +779,7 @@ public class TamerEnemyAI : MonoBehaviour
 
     private async Task ShowPlayerDialogue(string text)
     {
-        await DialogueBoxManager.Instance.ShowDialogueBoxWithText(text, localizeText: false, overrideTitle: bossDisplayName.GetLocalizedString());
+        await DialogueBoxManager.Instance.ShowDialogueBoxWithText(text, true, bossDisplayName.GetLocalizedString());
     }
 
     private bool AttackLessThanHp(CreatureInstance creature)

@@ -135,7 +135,7 @@ public class DifficultyMenu : MonoBehaviour
         
         isMenuOpen = true;
 
-        FadeManager.DestroyFade(await FadeManager.FadeIn(0.4f, waitUntilFinished: true));
+        FadeManager.DestroyFade(await FadeManager.FadeIn(0.4f));
 
         difficultyMenu.gameObject.SetActive(true);
         
@@ -163,7 +163,7 @@ public class DifficultyMenu : MonoBehaviour
         
         isMenuOpen = false;
 
-        FadeManager.DestroyFade(await FadeManager.FadeIn(0.5f, waitUntilFinished: true));
+        FadeManager.DestroyFade(await FadeManager.FadeIn(0.5f));
         
         difficultyMenu.gameObject.SetActive(false);
 

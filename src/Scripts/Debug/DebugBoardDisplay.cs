@@ -196,7 +196,7 @@ public class DebugBoardDisplay : MonoBehaviour
         VictoryPanelDisplay.Instance.ShowVictoryPanel(new List<CreatureInstance>()
         {
             new CreatureInstance(_creatureScriptableObjects[0])
-        });
+        }, battleManager.BattleState);
     }
 
     private void TestAttackAnimation()
@@ -244,7 +244,7 @@ public class DebugBoardDisplay : MonoBehaviour
         CreatureInstance creature = battleManager.BattleState.Player1State.BoardCreatures[0];
         CreatureInstance creature2 = battleManager.BattleState.Player2State.BoardCreatures[0];
         
-        _fullscreenCreatureBarDisplayer.ShowCreatureAttackBar(creature);
+        _fullscreenCreatureBarDisplayer.ShowCreatureAttackBar(creature, null);
         _fullscreenCreatureBarDisplayer2.ShowCreatureAttackBar(creature2, null, true);
     }
     

@@ -108,7 +108,7 @@ public class DebugDeck : MonoBehaviour
 
     private void GiveXp(int xpAmount)
     {
-        XpManager.GainXp(xpAmount);
+        XpManager.GainXp(xpAmount, null);
         SaveManager.SaveToDisk();
         PrintLevel();
     }

@@ -131,7 +131,7 @@ namespace DisplayScripts
         {
             try
             {
-                RightClickPanel.Instance.ShowRightClickPanel(creatureCardDisplayer, null);
+                RightClickPanel.Instance.ShowRightClickPanel(creatureCardDisplayer);
             }
             catch (Exception e)
             {
@@ -284,9 +284,9 @@ namespace DisplayScripts
             cardDisplayer.ButtonSelectedHandler.onCardSelected += () => OnCardHovered(cardDisplayer);
             cardDisplayer.ButtonSelectedHandler.onCardUnselected += () => OnCardUnhovered(cardDisplayer);
             cardDisplayer.CardDragger.allowDrag = false;
-            cardDisplayer.CardDragger.Button.onlyAllowNavigationWithinParentCanvas = currentMenuSettings.onlyAllowNavigationWithinParentCanvas;
-            cardDisplayer.CardDragger.Button.allowNanigationWithinGrandparentCanvas = true; // To not restrict navigation deeper than the first level of children
-            cardDisplayer.CardDragger.Button.makeNonInteractableWhenObstructed = true;
+            ((BetterButton)cardDisplayer.CardDragger.Button).onlyAllowNavigationWithinParentCanvas = currentMenuSettings.onlyAllowNavigationWithinParentCanvas;
+            ((BetterButton)cardDisplayer.CardDragger.Button).allowNanigationWithinGrandparentCanvas = true; // To not restrict navigation deeper than the first level of children
+            ((BetterButton)cardDisplayer.CardDragger.Button).makeNonInteractableWhenObstructed = true;
             cardDisplayer.CardAnimator.overrideSortingLayer = SortingLayer.NameToID("Foreground"); // Set the sorting layer to the foreground, to render above the background
         
             var creatureCardDisplayer = cardDisplayer as CreatureCardDisplayer;

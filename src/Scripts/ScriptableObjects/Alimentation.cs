@@ -4,6 +4,7 @@ public class Alimentation
     public enum Type
     {
         None = 0,
+        NoAlimentation = None,
         Meat = 1 << 0,
         Fish = 1 << 1,
         Berries = 1 << 2,
@@ -13,6 +14,7 @@ public class Alimentation
     public enum FoodCompatibility
     {
         Liked,
+        Compatible = Liked,
         Disliked,
         Neutral,
     }

@@ -44,6 +44,8 @@ public class AttackScriptableObject : ScriptableObject
     public enum AttackType
     {
         Standard,
+        Normal = Standard,
+        Attack = Standard,
         Status
     }
 }

@@ -175,14 +175,14 @@ public class EncounterChoiceMenu : MonoBehaviour
         int waveIndex = EndlessModeGenerator.GetWaveIndex(battleNumber);
         if (GameModeManager.CurrentRules.bossMode == GameRules.BossMode.Endless && waveIndex >= 0)
         {
-            waveNumberString.SetLocalizedStringVariable("number", (waveIndex + 1).ToString());
+            EffectsAPI.SetLocalizedStringVariable(waveNumberString, "number", (waveIndex + 1).ToString());
             return waveNumberString.GetLocalizedString();
         }
         else
         {
             int maxBattleCount = DiaryProgressionManager.Instance.encounters.encounters.Count;
-            battleNumberString.SetLocalizedStringVariable("currentBattleNumber", (battleNumber + 1).ToString());
-            battleNumberString.SetLocalizedStringVariable("maxBattleNumber", maxBattleCount.ToString());
+            EffectsAPI.SetLocalizedStringVariable(battleNumberString, "currentBattleNumber", (battleNumber + 1).ToString());
+            EffectsAPI.SetLocalizedStringVariable(battleNumberString, "maxBattleNumber", maxBattleCount.ToString());
             return battleNumberString.GetLocalizedString();
         }
     }

@@ -59,7 +59,7 @@ public class CardFactory : MonoBehaviour
         return (temporaryReference, creatureCardDisplayer);
     }
 
-    public (GameObject, ItemCardDisplayer) InstantiateItemCard(ItemInstance item, Transform parent, ICardHolder cardHolder)
+    public (GameObject, ItemCardDisplayer itemCardDisplayer) InstantiateItemCard(ItemInstance item, Transform parent, ICardHolder cardHolder)
     {
         GameObject temporaryReference = Instantiate(itemCardPrefab, parent);
         ItemCardDisplayer itemCardDisplayer = temporaryReference.GetComponentInChildren<ItemCardDisplayer>();

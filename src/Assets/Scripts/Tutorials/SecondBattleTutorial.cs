@@ -44,9 +44,9 @@ public class SecondBattleTutorial : MonoBehaviour
 
         await UniTask.Delay(1000);
 
-        CreatureInstance placedPlayerCreature = battleManager.BattleState.GetPlayerState(player1: true).BoardCreatures.Values.First();
+        CreatureInstance placedPlayerCreature = battleManager.BattleState.GetPlayerState(isPlayer1: true).BoardCreatures.Values.First();
         //Get the only enemy creature
-        CreatureInstance enemyCreature = battleManager.BattleState.GetPlayerState(player1: false).BoardCreatures.Values.First();
+        CreatureInstance enemyCreature = battleManager.BattleState.GetPlayerState(isPlayer1: false).BoardCreatures.Values.First();
 
         RectTransform playerSpeedIndicator = GetCreatureSpeedIndicator(placedPlayerCreature);
         RectTransform opponentSpeedIndicator = GetCreatureSpeedIndicator(enemyCreature);
@@ -58,7 +58,7 @@ public class SecondBattleTutorial : MonoBehaviour
 
         await BattleTutorialManager.Instance.ShowTutorialMessage(messages[2].GetLocalizedString(), BattleTutorialManager.TextPosition.Left, attackTransform.GetComponent<RectTransform>());
 
-        await UniTask.WaitUntil(() => battleManager.BattleState.GetPlayerState(player1: false).Graveyard.Count > 0);
+        await UniTask.WaitUntil(() => battleManager.BattleState.GetPlayerState(isPlayer1: false).Graveyard.Count > 0);
 
         await UniTask.Delay(600);
 
@@ -74,10 +74,10 @@ public class SecondBattleTutorial : MonoBehaviour
 
         await UniTask.Delay(1000);
 
-        enemyCreature = battleManager.BattleState.GetPlayerState(player1: false).BoardCreatures.Values.First();
+        enemyCreature = battleManager.BattleState.GetPlayerState(isPlayer1: false).BoardCreatures.Values.First();
         opponentSpeedIndicator = GetCreatureSpeedIndicator(enemyCreature);
 
-        placedPlayerCreature = battleManager.BattleState.GetPlayerState(player1: true).BoardCreatures.Values.First();
+        placedPlayerCreature = battleManager.BattleState.GetPlayerState(isPlayer1: true).BoardCreatures.Values.First();
         playerSpeedIndicator = GetCreatureSpeedIndicator(placedPlayerCreature);
 
         await BattleTutorialManager.Instance.ShowTutorialMessage(messages[4].GetLocalizedString(), BattleTutorialManager.TextPosition.Left, playerSpeedIndicator, opponentSpeedIndicator);

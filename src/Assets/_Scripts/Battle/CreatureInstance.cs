@@ -434,8 +434,8 @@ public class CreatureInstance : CardInstance, ISerializationCallbackReceiver
         }
     }
 
-    public List<T> GetTriggers<T>(bool includeTokens, bool includeTalents,
-        bool allowDisabledTalents) where T : class
+    public List<T> GetTriggers<T>(bool includeTokens = true, bool includeTalents = true,
+        bool allowDisabledTalents = false) where T : class
     {
         List<T> triggers = new List<T>();
         if (includeTalents)
@@ -665,7 +665,7 @@ public class CreatureInstance : CardInstance, ISerializationCallbackReceiver
 
         if (removed)
         {
-            attackToRemove.AttackEffect?.OnLoseThisAbility();
+            (attackToRemove.AttackEffect as ILoseEffectTrigger)?.OnLoseThisAbility();
         }
     }
 
@@ -684,7 +684,7 @@ public class CreatureInstance : CardInstance, ISerializationCallbackReceiver
 
         if (removed)
         {
-            talentToRemove.TalentEffect?.OnLoseThisAbility();
+            (talentToRemove.TalentEffect as ILoseEffectTrigger)?.OnLoseThisAbility();
         }
     }
 

@@ -1,4 +1,5 @@
 using DG.Tweening;
+using DisplayScripts;
 using UnityEngine;
 
 public class HoldersDisplayManager : MonoBehaviour

@@ -75,7 +75,7 @@ public class EndOfRunPanelDisplay : MonoBehaviour
         PlayVictoryMusic();
         RunDurationManager.StopRunDuration();
         if (!Application.isEditor)
-            RunTelemetry.SaveRunData(sendTelemetry: true);
+            RunTelemetry.SaveRunData(win: true);
         UnlockAchievements();
         mainTitle.transform.localScale = Vector3.zero;
         statsDisplay.color = Color.clear;
@@ -160,7 +160,7 @@ public class EndOfRunPanelDisplay : MonoBehaviour
             await ShowUnlocks();
 
             // XP
-            int xpToEarn = XpManager.GetXpToEarn(vicory: true);
+            int xpToEarn = XpManager.GetXpToEarn(isWin: true);
             await ExperiencePanel.Instance.ShowPanel(xpToEarn);
             await UniTask.Delay(200);
             await XpManager.GainXp(xpToEarn, ExperiencePanel.Instance.XpBar);

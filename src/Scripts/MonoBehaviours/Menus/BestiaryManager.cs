@@ -36,6 +36,7 @@ public class BestiaryManager : MonoBehaviour
     public enum BestiaryCategory
     {
         DangerLevel,
+        Regular = DangerLevel,
         Boss,
         Special
     }

@@ -86,7 +86,7 @@ public static class UnlockablesManager {
             AddValueToGlobalList("DiscoveredCreatures", creature);
 
             if (NotificationsManager.Instance != null && !creature.isBanned) {
-                ConstantsManager.BattleConfig.bestiaryAddedContent.SetLocalizedStringVariable("creature_name",
+                EffectsAPI.SetLocalizedStringVariable(ConstantsManager.BattleConfig.bestiaryAddedContent, "creature_name",
                     creature.CreatureName);
                 NotificationsManager.Instance.DisplayNotification(
                     ConstantsManager.BattleConfig.bestiaryAddedTitle.GetLocalizedString(),

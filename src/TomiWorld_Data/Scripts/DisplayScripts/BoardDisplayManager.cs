@@ -1524,6 +1524,7 @@ namespace DisplayScripts
         public enum DisplayMode
         {
             Normal,
+            Default = Normal,
             InventoryNoItem,
             InventoryItemSelected,
             Whistle,

@@ -187,6 +187,7 @@ public class BossSelectionMenu : MonoBehaviour
 	{
 		Locked, Unseen, Seen
 	}
+	public static class BossUnlockableStatus { public const UnlockableStatus CanBeUnlocked = UnlockableStatus.Locked; }
 
 	private void SelectBoss(BossDataScriptableObject bossToSelect)
 	{

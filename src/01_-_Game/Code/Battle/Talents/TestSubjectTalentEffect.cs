@@ -16,7 +16,7 @@ public class TestSubjectTalentEffect : AbstractTalentEffect
     bool HasExtractedTestSubject(EmptySyringeItemEffect syringeItemEffect)
     {
         if (syringeItemEffect.createdEssence.ItemEffect is EssenceItemEffect essenceItemEffect &&
-            essenceItemEffect.essenceType == EssenceType.Talent && //Talent essence has been created
+            essenceItemEffect.essenceType == EssenceItemEffect.EssenceType.Talent && //Talent essence has been created
             essenceItemEffect.talentToInfuse.TalentEffect is TestSubjectTalentEffect) //Essence already has this talent
         {
             return true;

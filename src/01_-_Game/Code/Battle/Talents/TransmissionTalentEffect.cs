@@ -8,7 +8,7 @@ public class TransmissionTalentEffect : AbstractTalentEffect
 
     protected override async Task OnBeforeRetreatThisCreature()
     {
-        var talentOwnerPositiveTokens = TalentOwner.TokenInstances.FindAll(token => !token.IsSituational && !token.IsInvisible && token.TokenData.TokenType == TokenData.Type.Positive);
+        var talentOwnerPositiveTokens = TalentOwner.TokenInstances.FindAll(token => !token.IsSituational && !token.IsInvisible && token.TokenData.TokenType == TokenScriptableObject.TokenTypeEnum.Positive);
 
 
         if (talentOwnerPositiveTokens.Count == 0)

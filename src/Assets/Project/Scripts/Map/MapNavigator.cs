@@ -2,7 +2,6 @@ using DG.Tweening;
 using DG.Tweening.Core;
 using UnityEngine;
 using UnityEngine.InputSystem;
-using UnityEngine.Rendering.Universal;
 using UnityEngine.UI;
 using Random = UnityEngine.Random;
 

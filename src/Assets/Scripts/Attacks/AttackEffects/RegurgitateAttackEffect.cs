@@ -45,7 +45,7 @@ public class RegurgitateAttackEffect : AbstractAttackEffect
         FoodItemEffect foodEffect = item.ItemEffect as FoodItemEffect;
         if (foodEffect != null)
         {
-            if (!foodEffect.canTame || foodEffect.alimentationType == ItemScriptableObject.AlimentationTypeEnum.NonConsumable)
+            if (!foodEffect.canTame || foodEffect.alimentationType == Alimentation.Type.None)
             {
                 return ItemGivenType.NonFood;
             }

@@ -45,11 +45,11 @@ public class RetreatOnEndTurnAttackEffect : AbstractAttackEffect
 
 		if (retreatToHandInsteadOfDiscardPile)
 		{
-			_ = await EffectsAPI.RetreatToHand(AttackOwner);
+			await EffectsAPI.RetreatToHand(AttackOwner);
 		}
 		else
 		{
-			_ = await EffectsAPI.RetreatToDiscardPile(AttackOwner);
+			await EffectsAPI.RetreatToDiscardPile(AttackOwner);
 		}
 
 		needsToRetreat = false;

@@ -32,7 +32,7 @@ public class SelfHealAndInflictTokenAttackEffect : AbstractAttackEffect
 
         if (selfHealAmount > 0)
 		{
-			_ = await EffectsAPI.HealCreature(AttackOwner, selfHealAmount);
+			await EffectsAPI.HealCreature(AttackOwner, selfHealAmount);
 		}
 
 		TokenInstance.TokenSettings tokenSettings = new TokenInstance.TokenSettings();

@@ -10,7 +10,7 @@ public class SelfHealBasedOnDamageAttackEffect : AbstractAttackEffect
 		if (damageContext.damageSource == AttackInstance && damageContext.damageValue > 0)
 		{
 			EffectsAPI.PlayVfx(vfx, AttackOwner, Target);
-			_ = await EffectsAPI.HealCreature(AttackOwner, damageContext.damageValue);
+			await EffectsAPI.HealCreature(AttackOwner, damageContext.damageValue);
 		}
 	}
 }

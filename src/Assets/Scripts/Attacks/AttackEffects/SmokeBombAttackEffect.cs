@@ -19,7 +19,7 @@ public class SmokeBombAttackEffect : AbstractAttackEffect, IEndTurnTrigger
         allCreatures.Add(AttackOwner);
         foreach (var creature in allCreatures)
         {
-            _ = await EffectsAPI.RetreatToDiscardPile(creature);
+            await EffectsAPI.RetreatToDiscardPile(creature);
         }
         await UniTask.Delay(100);
         await EffectsAPI.DrawCard(cardsToDraw);

@@ -23,7 +23,7 @@ public class SubmergeAttackEffect : AbstractAttackEffect, IEndTurnTrigger
 		if (isSubmerged)
 		{
 			await EffectsAPI.ShowDialogueMessage(notificationContent);
-			_ = await EffectsAPI.RetreatToDiscardPile(AttackOwner);
+			await EffectsAPI.RetreatToDiscardPile(AttackOwner);
 		}
 		isSubmerged = false;
 	}

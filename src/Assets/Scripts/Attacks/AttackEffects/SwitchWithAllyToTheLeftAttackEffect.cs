@@ -14,6 +14,6 @@ public class SwitchWithAllyToTheLeftAttackEffect : AbstractAttackEffect
 		}
 		BattlePosition attackOwnerBattlePosition = EffectsAPI.GetCreatureBattlePosition(AttackOwner);
 		EffectsAPI.MoveCardToOtherSlot(AttackOwner, EffectsAPI.GetCreatureBattlePosition(allyAtLeft).slotId);
-		_ = await EffectsAPI.MoveCardToOtherSlot(allyAtLeft, attackOwnerBattlePosition.slotId);
+		await EffectsAPI.MoveCardToOtherSlot(allyAtLeft, attackOwnerBattlePosition.slotId);
 	}
 }

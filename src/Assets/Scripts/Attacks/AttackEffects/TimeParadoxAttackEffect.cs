@@ -7,6 +7,6 @@ public class TimeParadoxAttackEffect : AbstractAttackEffect
 	protected override async Task OnUseAttack()
 	{
 		await PlayStatusAttackAnimation(true);
-		_ = await EffectsAPI.InstantKillCreature(Target);
+		await EffectsAPI.InstantKillCreature(Target);
 	}
 }

@@ -20,7 +20,7 @@ public class TraumatizingSightAttackEffect : AbstractAttackEffect
     protected override async Task OnUseAttack()
 	{
 		await PlayStatusAttackAnimation(true);
-		_ = await EffectsAPI.InstantKillCreature(AttackOwner);
+		await EffectsAPI.InstantKillCreature(AttackOwner);
 		TokenInstance.TokenSettings tokenSettings = new TokenInstance.TokenSettings();
 		if (limitedNumberOfTurns)
 		{

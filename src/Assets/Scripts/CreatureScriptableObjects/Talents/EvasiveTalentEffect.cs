@@ -7,7 +7,7 @@ public class EvasiveTalentEffect : AbstractTalentEffect
 
     protected override async Task OnBeforeRetreatThisCreature()
     {
-        System.Collections.Generic.List<CardDataScriptableObject> drawnCards =
+        System.Collections.Generic.List<CreatureInstance> drawnCards =
         await EffectsAPI.DrawCard(1);
 
         if (drawnCards.Count > 0)
@@ -18,7 +18,7 @@ public class EvasiveTalentEffect : AbstractTalentEffect
 
     protected override async Task OnThisCreaturePlayed()
     {
-        System.Collections.Generic.List<CardDataScriptableObject> drawnCards =
+        System.Collections.Generic.List<CreatureInstance> drawnCards =
         await EffectsAPI.DrawCard(1);
 
         if (drawnCards.Count > 0)

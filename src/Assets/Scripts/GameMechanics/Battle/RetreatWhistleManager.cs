@@ -244,7 +244,7 @@ public class RetreatWhistleManager : MonoBehaviour
 
         await UniTask.Delay(100);
 
-        DecisionManager.Instance.RequestRetreat(target);
+        DecisionManager.Instance.RequestRetreat(target, true);
 
         bezierArrowScript.useFakeMousePosition = false;
         targetCardDisplayer.ButtonSelectedHandler.ForceSelect = false;

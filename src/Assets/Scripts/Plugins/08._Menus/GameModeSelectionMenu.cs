@@ -41,7 +41,7 @@ public class GameModeSelectionMenu : MonoBehaviour
             return;
         }
         isMenuOpen = true;
-        FadeManager.DestroyFade(await FadeManager.FadeIn(.4f, withSound:true));
+        FadeManager.DestroyFade(await FadeManager.FadeIn(.4f));
         mainPanel.gameObject.SetActive(true);
         GameModeManager.CurrentGameMode = null;
         LoadPageButtons(0);
@@ -58,7 +58,7 @@ public class GameModeSelectionMenu : MonoBehaviour
         {
             DOVirtual.DelayedCall(.05f, () => InputManager.SelectGameObject(FindFirstObjectByType<TitleScreen>().GameModeButton.gameObject), false);
         }
-        FadeManager.DestroyFade(await FadeManager.FadeIn(.5f, withSound:true));
+        FadeManager.DestroyFade(await FadeManager.FadeIn(.5f));
         mainPanel.gameObject.SetActive(false);
         await FadeManager.FadeOut(.5f);
     }

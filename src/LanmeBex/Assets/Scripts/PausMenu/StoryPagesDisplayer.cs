@@ -13,6 +13,7 @@ public class StoryPagesDisplayer : MonoBehaviour
     public enum PageType
     {
         Home,
+        Table = Home,
         AllStories,
         AllReports,
         SpecificStory,
@@ -162,7 +163,7 @@ public class StoryPagesDisplayer : MonoBehaviour
         specificLoreDescription.text = story.description.GetLocalizedString();
         CardIllustrationDisplayer.LoadOffsetedIllustration(specificLoreIllustration,
             story.Illustration);
-        currentPageType = story.pageType == LorePageScriptableObject.PageType.Stories
+        currentPageType = story.pageType == LorePageScriptableObject.PageType.Story
             ? PageType.SpecificStory
             : PageType.SpecificReport;
 

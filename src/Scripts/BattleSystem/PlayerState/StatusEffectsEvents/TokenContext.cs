@@ -6,6 +6,7 @@ public class TokenContext
     public enum TokenContextType
     {
         Add,
+        GainedAStack = Add,
         Remove
     }
 

@@ -49,8 +49,8 @@ namespace CardEffectsScripts.TalentsScripts.Items
                 }
 
                 SaveManager.SetValue("numberOfEssenceInfused",
-                    SaveManager.GetValue<int>("numberOfEssenceInfused") + 1);
-                if (SaveManager.GetValue<int>("numberOfEssenceInfused") >= 10)
+                    SaveManager.GetValue<int>("numberOfEssenceInfused", 0) + 1);
+                if (SaveManager.GetValue<int>("numberOfEssenceInfused", 0) >= 10)
                     AchievementsManager.UnlockAchievement(AchievementsManager.Achievement.UseSyringesALot);
 
                 if (Target.CurrentHealth <= 0)

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using UnityEngine.Localization;
+using TokenContextType = TokenContext.TokenContextType;
 
 public class SleepTokenEffect : AbstractTokenEffect, IAttackSelectionBlockerModifier, IBeforeAppliedTokenChangeTrigger,
     IAfterAppliedTokenChangeTrigger, ITokenModifier

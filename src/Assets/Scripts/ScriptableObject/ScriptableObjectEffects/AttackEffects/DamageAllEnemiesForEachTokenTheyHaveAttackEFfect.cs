@@ -23,7 +23,7 @@ public class DamageAllEnemiesForEachTokenTheyHaveAttackEFfect : AbstractAttackEf
             {
                 await EffectsAPI.DamageCreatureWithoutAttackAnimation(
                     enemy,
-                    damage: damageToEveryone
+                    damageAmount: damageToEveryone
                 );
             }
         }

@@ -37,7 +37,7 @@ public class DamageEnemyAlliesAttackEffect : AbstractAttackEffect, IReceiveDamag
         // Animate and wait before hitting the attack
         if (playStatusAnimationBeforeAttacking)
         {
-            await PlayStatusAttackAnimation(playAttackSound: false);
+            await PlayStatusAttackAnimation(playTargetVfx: false);
             await UniTask.Delay(150);
         }
 

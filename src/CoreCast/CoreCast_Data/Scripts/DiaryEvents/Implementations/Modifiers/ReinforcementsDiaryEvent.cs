@@ -77,7 +77,7 @@ public class ReinforcementsDiaryEvent : AbstractDiaryEventBehaviour
     private System.Collections.Generic.List<CreatureInstance> GetNonSpecialPlayerCreatures()
     {
         return EventAPI.GetPlayerCreatures()
-            .Where(c => c.CreatureData.BestiaryCategory == CreatureScriptableObject.Category.None && !c.CreatureData.isBanned)
+            .Where(c => c.CreatureData.BestiaryCategory == BestiaryManager.BestiaryCategory.DangerLevel && !c.CreatureData.isBanned)
             .ToList();
     }
 

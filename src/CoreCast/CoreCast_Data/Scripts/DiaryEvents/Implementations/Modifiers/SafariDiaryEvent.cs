@@ -104,7 +104,7 @@ public class SafariDiaryEvent : AbstractDiaryEventBehaviour
 
         var foodType = ((FoodItemEffect)this.placedBait.ItemData.itemEffect).alimentationType;
 
-        creaturesToCheckFrom.RemoveAll(x => Alimentation.GetFoodCompatibility(x, foodType) != Alimentation.Compatibility.Favorite);
+        creaturesToCheckFrom.RemoveAll(x => Alimentation.GetFoodCompatibility(x, foodType) != Alimentation.FoodCompatibility.Liked);
 
         creaturesToCheckFrom.RemoveAll(x => !x.IsAllowedToAppear());
 

@@ -1,0 +1,7 @@
+using System;
+
+[Serializable]
+public class CreatureTableReference
+{
+    public GenericTable<CreatureScriptableObject> value = new GenericTable<CreatureScriptableObject>();
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+[CreateAssetMenu(fileName = "KeywordIndex", menuName = "ScriptableObjects/Indexes/Keyword Index")]
+public class KeywordIndex : AbstractIndex<KeywordScriptableObject>
+{
+}

@@ -1,0 +1,6 @@
+using System.Threading.Tasks;
+
+public interface IAfterAppliedTokenChangeTrigger
+{
+    Task OnAfterAppliedTokenChange(TokenContext tokenContext);
+}

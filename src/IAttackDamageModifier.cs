@@ -1,0 +1,4 @@
+public interface IAttackDamageModifier
+{
+    void ModifyDamage(AttackInstance attack, StatModifier statModifier);
+}

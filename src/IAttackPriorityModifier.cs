@@ -1,0 +1,4 @@
+public interface IAttackPriorityModifier
+{
+    void ModifyPriority(AttackInstance attack, ref int priority);
+}

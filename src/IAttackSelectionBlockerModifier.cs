@@ -1,0 +1,6 @@
+using System.Collections.Generic;
+
+public interface IAttackSelectionBlockerModifier
+{
+    void ModifyAttackSelectionBlockers(AttackInstance attack, List<IEffectSource> attackSelectionBlockers);
+}

@@ -1,0 +1,6 @@
+using System.Threading.Tasks;
+
+public interface IBattleEndOutsideOfBoard
+{
+    Task OnBattleEndOutsideOfBoard(BattleState battleState);
+}

@@ -1,0 +1,6 @@
+using System.Threading.Tasks;
+
+public interface IBattleStart
+{
+    Task OnBattleStart(BattleState battleState);
+}

@@ -1,0 +1,7 @@
+using System.Threading.Tasks;
+
+public interface IBeforeAttackTrigger
+{
+    int Priority { get; }
+    Task OnBeforeCreatureAttacks(CreatureInstance creatureThatIsAttacking, DamageContext damageContext);
+}

@@ -1,0 +1,7 @@
+using System.Threading.Tasks;
+
+public interface ICreaturePlayedTrigger
+{
+    int Priority { get; }
+    Task OnCreaturePlayed(CreatureInstance creature);
+}

@@ -1,0 +1,6 @@
+using System.Threading.Tasks;
+
+public interface IEndBattleTrigger
+{
+    Task OnEndBattle();
+}

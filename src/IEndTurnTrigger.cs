@@ -1,0 +1,7 @@
+using System.Threading.Tasks;
+
+public interface IEndTurnTrigger
+{
+    int Priority { get; }
+    Task OnEndTurn();
+}

@@ -1,0 +1,4 @@
+public interface IMaxHealthModifier
+{
+    void ModifyMaxHealth(CreatureInstance creature, ref int maxHealth);
+}

@@ -1,0 +1,4 @@
+public interface ISpeedModifier
+{
+    void ModifySpeed(CreatureInstance creature, ref int speed);
+}

@@ -1,0 +1,6 @@
+using System.Collections.Generic;
+
+public interface ITalentBlockerModifier
+{
+    void ModifyTalentBlockers(TalentInstance talent, List<IEffectSource> talentBlockers);
+}

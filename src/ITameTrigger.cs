@@ -1,0 +1,6 @@
+using System.Threading.Tasks;
+
+public interface ITameTrigger
+{
+    Task OnTameTrigger(TameContext tameContext);
+}

@@ -1,0 +1,4 @@
+public interface ITamingChanceModifier
+{
+    void ModifyTamingChance(CreatureInstance creature, ref float tamingChance);
+}

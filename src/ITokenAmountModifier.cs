@@ -1,0 +1,4 @@
+public interface ITokenAmountModifier
+{
+    void ModifyTokenAmount(TokenInstance token, ref int amount);
+}

@@ -1,0 +1,4 @@
+public interface ITokenForceStayAfterRetreatModifier
+{
+    void ModifyForceStayAfterRetreat(TokenInstance token, ref bool forceStay);
+}

@@ -1,0 +1,7 @@
+using System.Collections.Generic;
+
+public interface ITokenModifier
+{
+    int Priority { get; }
+    void ModifyTokens(CreatureInstance creature, ref List<TokenInstance> tokenInstances);
+}

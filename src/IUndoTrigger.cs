@@ -1,0 +1,7 @@
+using System.Threading.Tasks;
+
+public interface IUndoTrigger
+{
+    Task OnUndo();
+    Task OnRedo();
+}

@@ -1,0 +1,7 @@
+using System.Threading.Tasks;
+
+public interface IUpdateTrigger
+{
+    Task OnUpdate();
+    Task OnUpdateEvenOutsideOfBoard();
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+[CreateAssetMenu(fileName = "DiaryEventIndex", menuName = "ScriptableObjects/Indexes/Diary Event Index")]
+public class DiaryEventIndex : AbstractIndex<DiaryEventScriptableObject>
+{
+}

@@ -1,0 +1,59 @@
+// Stand-in for UniTask's async method builders (Cysharp.Threading.Tasks.CompilerServices): a plain stand-in over
+// AsyncTaskMethodBuilder, not the vendor's code.
+using System;
+using System.Runtime.CompilerServices;
+
+namespace Cysharp.Threading.Tasks.CompilerServices
+{
+    public struct AsyncUniTaskMethodBuilder
+    {
+        private AsyncTaskMethodBuilder builder;
+
+        public static AsyncUniTaskMethodBuilder Create()
+        {
+            return new AsyncUniTaskMethodBuilder { builder = AsyncTaskMethodBuilder.Create() };
+        }
+
+        public UniTask Task => new UniTask(builder.Task);
+
+        public void Start<TStateMachine>(ref TStateMachine stateMachine) where TStateMachine : IAsyncStateMachine => builder.Start(ref stateMachine);
+
+        public void SetStateMachine(IAsyncStateMachine stateMachine) => builder.SetStateMachine(stateMachine);
+
+        public void SetResult() => builder.SetResult();
+
+        public void SetException(Exception exception) => builder.SetException(exception);
+
+        public void AwaitOnCompleted<TAwaiter, TStateMachine>(ref TAwaiter awaiter, ref TStateMachine stateMachine)
+            where TAwaiter : INotifyCompletion where TStateMachine : IAsyncStateMachine => builder.AwaitOnCompleted(ref awaiter, ref stateMachine);
+
+        public void AwaitUnsafeOnCompleted<TAwaiter, TStateMachine>(ref TAwaiter awaiter, ref TStateMachine stateMachine)
+            where TAwaiter : ICriticalNotifyCompletion where TStateMachine : IAsyncStateMachine => builder.AwaitUnsafeOnCompleted(ref awaiter, ref stateMachine);
+    }
+
+    public struct AsyncUniTaskMethodBuilder<T>
+    {
+        private AsyncTaskMethodBuilder<T> builder;
+
+        public static AsyncUniTaskMethodBuilder<T> Create()
+        {
+            return new AsyncUniTaskMethodBuilder<T> { builder = AsyncTaskMethodBuilder<T>.Create() };
+        }
+
+        public UniTask<T> Task => new UniTask<T>(builder.Task);
+
+        public void Start<TStateMachine>(ref TStateMachine stateMachine) where TStateMachine : IAsyncStateMachine => builder.Start(ref stateMachine);
+
+        public void SetStateMachine(IAsyncStateMachine stateMachine) => builder.SetStateMachine(stateMachine);
+
+        public void SetResult(T result) => builder.SetResult(result);
+
+        public void SetException(Exception exception) => builder.SetException(exception);
+
+        public void AwaitOnCompleted<TAwaiter, TStateMachine>(ref TAwaiter awaiter, ref TStateMachine stateMachine)
+            where TAwaiter : INotifyCompletion where TStateMachine : IAsyncStateMachine => builder.AwaitOnCompleted(ref awaiter, ref stateMachine);
+
+        public void AwaitUnsafeOnCompleted<TAwaiter, TStateMachine>(ref TAwaiter awaiter, ref TStateMachine stateMachine)
+            where TAwaiter : ICriticalNotifyCompletion where TStateMachine : IAsyncStateMachine => builder.AwaitUnsafeOnCompleted(ref awaiter, ref stateMachine);
+    }
+}

@@ -1,0 +1,19 @@
+// Stand-in for UnityEngine.Debug: a plain stand-in, not Unity's code. Log to stdout; warnings, errors and
+// exceptions to stderr.
+using System;
+
+namespace UnityEngine
+{
+    public static class Debug
+    {
+        public static void Log(object message) => Console.Out.WriteLine(Text(message));
+
+        public static void LogWarning(object message) => Console.Error.WriteLine("Warning: " + Text(message));
+
+        public static void LogError(object message) => Console.Error.WriteLine("Error: " + Text(message));
+
+        public static void LogException(Exception exception) => Console.Error.WriteLine("Exception: " + exception);
+
+        private static string Text(object message) => message?.ToString() ?? "Null";
+    }
+}

@@ -1,0 +1,12 @@
+// Stand-in for UnityEngine.RuntimeInitializeLoadType: a plain stand-in, not Unity's code.
+namespace UnityEngine
+{
+    public enum RuntimeInitializeLoadType
+    {
+        AfterSceneLoad,
+        BeforeSceneLoad,
+        AfterAssembliesLoaded,
+        BeforeSplashScreen,
+        SubsystemRegistration
+    }
+}

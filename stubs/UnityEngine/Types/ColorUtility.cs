@@ -1,0 +1,42 @@
+// Stand-in for UnityEngine.ColorUtility: plain HTML hex colour parsing and formatting, not Unity's code.
+using System;
+using System.Globalization;
+
+namespace UnityEngine
+{
+    public static class ColorUtility
+    {
+        public static string ToHtmlStringRGBA(Color color) => $"{Byte(color.r):X2}{Byte(color.g):X2}{Byte(color.b):X2}{Byte(color.a):X2}";
+
+        public static bool TryParseHtmlString(string htmlString, out Color color)
+        {
+            color = new Color(0f, 0f, 0f, 1f);
+            if (string.IsNullOrEmpty(htmlString) || htmlString[0] != '#')
+            {
+                return false;
+            }
+            string hex = htmlString.Substring(1);
+            if (hex.Length == 3 || hex.Length == 4)
+            {
+                string wide = "";
+                foreach (char c in hex)
+                {
+                    wide += new string(c, 2);
+                }
+                hex = wide;
+            }
+            if ((hex.Length != 6 && hex.Length != 8) || !uint.TryParse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out uint v))
+            {
+                return false;
+            }
+            if (hex.Length == 6)
+            {
+                v = (v << 8) | 0xFF;
+            }
+            color = new Color((v >> 24) / 255f, ((v >> 16) & 0xFF) / 255f, ((v >> 8) & 0xFF) / 255f, (v & 0xFF) / 255f);
+            return true;
+        }
+
+        private static byte Byte(float f) => (byte)MathF.Round(Math.Clamp(f, 0f, 1f) * 255f);
+    }
+}

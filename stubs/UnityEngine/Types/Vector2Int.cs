@@ -1,0 +1,16 @@
+// Stand-in for UnityEngine.Vector2Int: a plain pair of ints, not Unity's code.
+using System;
+
+namespace UnityEngine
+{
+    [Serializable]
+    public struct Vector2Int
+    {
+        public int x;
+        public int y;
+
+        public Vector2Int(int x, int y) { this.x = x; this.y = y; }
+
+        public override string ToString() => $"({x}, {y})";
+    }
+}
