@@ -68,10 +68,6 @@ public class TitleScreen : MonoBehaviour
         LoadMapScene();
     }
 
-    public void OpenDiscordLink() => Application.OpenURL(DiscordLink);
-
-    public void QuitGame() => Application.Quit();
-
     private async void LoadMapScene()
     {
         isLoadingRun = true;
