@@ -86,6 +86,7 @@ public static class Program
         config.gameModeIndex.defaultGameMode.name = "Vanilla";
         Spawn<ConstantsManager>("Constants", ("battleConfig", config));
         Spawn<SaveManager>("SaveManager");
+        Spawn<LocalesLoader>("LocalesLoader");
 
         var canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas));
         GameObject newGame = SpawnButton("New Game", canvas), continueGame = SpawnButton("Continue", canvas),

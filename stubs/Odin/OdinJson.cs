@@ -8,6 +8,7 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Serialization;
 using UnityEngine;
 
@@ -42,6 +43,11 @@ namespace Sirenix.Serialization
                 return new JsonObjectContract(type) { Converter = new FormatterConverter(formatter) };
             }
             JsonContract contract = IsSystemType(type) ? base.CreateContract(type) : CreateObjectContract(type);
+            // As in Odin, a dictionary whose keys aren't strings, numbers or enums is written as its pairs (an asset key by its guid)
+            if (contract is JsonDictionaryContract keyed && keyed.DictionaryKeyType is Type key && key != typeof(string) && !key.IsPrimitive && !key.IsEnum)
+            {
+                contract = CreateArrayContract(type);
+            }
             if (contract is JsonArrayContract list && list.CollectionItemType == typeof(object)
                 || contract is JsonDictionaryContract dictionary && dictionary.DictionaryValueType == typeof(object))
             {
@@ -190,17 +196,16 @@ namespace Sirenix.Serialization
             }
         }
 
-        // In a field, list or dictionary of type object, a primitive keeps its type ({"$type", "$value"}) as in Odin.
+        // In a field, list or dictionary of type object, a primitive or an asset keeps its type ({"$type", "$value"}) as in Odin.
         sealed class BoxConverter : JsonConverter
         {
-            public override bool CanRead => false;
-
             public override bool CanConvert(Type objectType) => true;
 
             public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
             {
                 Type type = value.GetType();
-                if (!type.IsPrimitive && !type.IsEnum && !(value is decimal) || value is bool || value is long || value is double)
+                bool asset = value is UnityEngine.Object;
+                if (!asset && (!type.IsPrimitive && !type.IsEnum && !(value is decimal) || value is bool || value is long || value is double))
                 {
                     serializer.Serialize(writer, value, typeof(object));
                     return;
@@ -209,13 +214,34 @@ namespace Sirenix.Serialization
                 writer.WritePropertyName("$type");
                 writer.WriteValue(type.FullName + ", " + type.Assembly.GetName().Name);
                 writer.WritePropertyName("$value");
-                serializer.Serialize(writer, value);
+                if (asset)
+                {
+                    new FormatterConverter(FindFormatter(type)).WriteJson(writer, value, serializer);
+                }
+                else
+                {
+                    serializer.Serialize(writer, value);
+                }
                 writer.WriteEndObject();
             }
 
+            // Newtonsoft reads a boxed primitive itself, but not an asset: its type's converter is not used after "$type"
             public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
             {
-                throw new NotSupportedException();
+                if (reader.TokenType != JsonToken.StartObject)
+                {
+                    return serializer.Deserialize(reader, objectType);
+                }
+                JObject box = JObject.Load(reader);
+                string[] name = ((string)box["$type"])?.Split(", ");
+                Type type = name?.Length == 2 && box["$value"] != null ? serializer.SerializationBinder.BindToType(name[1], name[0]) : null;
+                if (type == null || !typeof(UnityEngine.Object).IsAssignableFrom(type))
+                {
+                    return serializer.Deserialize(box.CreateReader(), objectType);
+                }
+                JsonReader value = box["$value"].CreateReader();
+                value.Read();
+                return new FormatterConverter(FindFormatter(type)).ReadJson(value, type, null, serializer);
             }
         }
     }

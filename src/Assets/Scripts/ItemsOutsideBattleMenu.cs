@@ -171,7 +171,7 @@ public class ItemsOutsideBattleMenu : MonoBehaviour, ICardHolder
     }
 
     // Uses the item on the creature; a used item leaves the run's items (unless it has infinite uses), then the
-    // creature's effects hear of it and the creatures it killed leave the team
+    // creature's effects hear of it
     private async Task UseItemOnCreature(ItemInstance item, CreatureInstance target)
     {
         if (item.ItemEffect == null || !await item.ItemEffect.UseItem(target))
@@ -192,14 +192,6 @@ public class ItemsOutsideBattleMenu : MonoBehaviour, ICardHolder
         foreach (IAfterUseItemTrigger trigger in target.GetTriggers<IAfterUseItemTrigger>(true, true, false))
         {
             await trigger.OnAfterItemUsedOnThisCreatureOutsideOfBattle(item);
-        }
-        foreach (CreatureCardDisplayer deadCard in creatureCards.OfType<CreatureCardDisplayer>().Where(x => x.DisplayedCreature.CurrentHealth <= 0).ToList())
-        {
-            RunManager.Instance.PlayerCreatures.Remove(deadCard.DisplayedCreature);
-            RunManager.Instance.PlayerDeadCreatures.Add(deadCard.DisplayedCreature);
-            creatureCards.Remove(deadCard);
-            await deadCard.CardAnimator.DeathAnimation();
-            Destroy(deadCard.transform.parent.gameObject);
         }
     }
 

@@ -6,7 +6,7 @@ using UnityEngine.Localization;
 [CreateAssetMenu(fileName = "Creature", menuName = "ScriptableObjects/Creature", order = 1)]
 public class CreatureScriptableObject : ScriptableObject
 {
-    // Set by the trypophobia setting: creatures with a censored illustration show it instead
+    // Set by the trypophobia setting
     public static bool IsTrypophobiaCensored { get; set; }
 
     [SerializeField] private LocalizedString creatureName;
@@ -17,7 +17,6 @@ public class CreatureScriptableObject : ScriptableObject
     [SerializeField] private BestiaryManager.BestiaryCategory bestiaryCategory;
     [SerializeField] private Color cardColor = Color.white;
     [SerializeField] private OffsetedIllustration creatureIllustration;
-    [SerializeField] private OffsetedIllustration trypophobiaCensoredIllustration;
     [SerializeField] private OffsetedIllustration backgroundIllustration;
     [SerializeField] private Sprite fullScreenIllustrationOverride;
     [SerializeField] private ImageOffset fullScreenIllustrationOffset;
@@ -60,8 +59,7 @@ public class CreatureScriptableObject : ScriptableObject
     public CreatureCardType CardType => cardType;
     public BestiaryManager.BestiaryCategory BestiaryCategory => bestiaryCategory;
     public Color CardColor => cardColor;
-    public OffsetedIllustration CreatureIllustration =>
-        IsTrypophobiaCensored && trypophobiaCensoredIllustration?.illustration != null ? trypophobiaCensoredIllustration : creatureIllustration;
+    public OffsetedIllustration CreatureIllustration => creatureIllustration;
     public OffsetedIllustration BackgroundIllustration => backgroundIllustration;
     public Sprite FullScreenIllustrationOverride => fullScreenIllustrationOverride;
     public ImageOffset FullScreenIllustrationOffset => fullScreenIllustrationOffset;

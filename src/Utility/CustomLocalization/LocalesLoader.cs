@@ -30,6 +30,7 @@ public class LocalesLoader : MonoBehaviour
 			LocalesLoader.bakedInLocales.Add(locale);
 		}
 
+		LocalizationSettings.StringDatabase.TableProvider = new CustomTableProvider();
 		foreach (var customLocale in GetCustomLocales())
 		{
 			var newLocale = Locale.CreateLocale(customLocale);

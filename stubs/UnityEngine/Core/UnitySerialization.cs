@@ -157,7 +157,11 @@ namespace UnityEngine
             {
                 return copy.Map.TryGetValue(o, out Object mapped) ? mapped : o;
             }
-            if (type.IsPrimitive || type.IsEnum || value is string || byReference && value == null)
+            if (value == null && typeof(Object).IsAssignableFrom(type))
+            {
+                return null;
+            }
+            if (type.IsPrimitive || type.IsEnum || value is string || type == typeof(string) || byReference && value == null)
             {
                 return value;
             }

@@ -51,6 +51,9 @@ public class CreatureInstance : CardInstance, ISerializationCallbackReceiver
 
     private SeededNumberGenerator _seededNumberGenerator;
 
+    // The board's token modifiers are found on the creatures' own tokens, not on tokens already modified
+    private static bool isModifyingTokens;
+
     [SerializeField]
     bool isTemporary = false;
 
@@ -795,8 +798,9 @@ public class CreatureInstance : CardInstance, ISerializationCallbackReceiver
     {
         List<TokenInstance> tokenInstances = new List<TokenInstance>(this.tokenInstances);
 
-        if (CurrentPlayerState != null)
+        if (CurrentPlayerState != null && !isModifyingTokens)
         {
+            isModifyingTokens = true;
             try
             {
                 foreach (TokenInstance tokenInstance in tokenInstances)
@@ -815,6 +819,10 @@ public class CreatureInstance : CardInstance, ISerializationCallbackReceiver
             catch (Exception e)
             {
                 Debug.LogError(e);
+            }
+            finally
+            {
+                isModifyingTokens = false;
             }
         }
 
