@@ -72,7 +72,7 @@ public static class Program
     }
 
     // The title scene's objects that TitleScreen needs to start. The assets the first commit lacks (the battle config,
-    // the fade prefab, the sounds, the default game mode) are blank placeholders.
+    // the fade prefab, the sounds, the demo config, the default game mode) are blank placeholders.
     static void CreateTitleScene()
     {
         var config = ScriptableObject.CreateInstance<BattleConfigScriptableObject>();
@@ -81,6 +81,7 @@ public static class Program
         fadePrefab.SetActive(false);
         config.fadePrefab = fadePrefab;
         config.soundsHolder = ScriptableObject.CreateInstance<SoundsHolderScriptableObject>();
+        config.demoConfig = ScriptableObject.CreateInstance<DemoConfigScriptableObject>();
         config.gameModeIndex = ScriptableObject.CreateInstance<GameModeIndex>();
         config.gameModeIndex.defaultGameMode = ScriptableObject.CreateInstance<GameModeScriptableObject>();
         config.gameModeIndex.defaultGameMode.name = "Vanilla";

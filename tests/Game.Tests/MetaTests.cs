@@ -35,6 +35,7 @@ public abstract class MetaTest : GameTest
             c.lorePageIndex = Index<LorePageIndex, LorePageScriptableObject>(assets);
             c.lorePageIndex.lorePageOrder = Asset<AllLorePagesScriptableObject>(null, ("allLorePages", assets.OfType<LorePageScriptableObject>().ToList()));
             c.difficultyConfig = new DifficultyConfig { difficultyData = { new(), new() } };
+            Set(c.demoConfig, ("isDemoVersion", false)); // the full game: the demo blocks achievements
         });
         Spawn<SaveManager>();
         return config;

@@ -4,7 +4,8 @@ using UnityEngine;
 [CreateAssetMenu(fileName = "DemoConfig", menuName = "ScriptableObjects/Misc/Demo Config", order = 1)]
 public class DemoConfigScriptableObject : ScriptableObject
 {
-    [SerializeField] private bool isDemoVersion;
+    // The full game is a purchase: a build is the demo unless its config says otherwise
+    [SerializeField] private bool isDemoVersion = true;
     [SerializeField] private List<BossDataScriptableObject> demoBannedBosses = new List<BossDataScriptableObject>();
     [SerializeField] private List<int> blockedDifficultyLevels = new List<int>();
 
