@@ -1,8 +1,7 @@
 using System;
 using UnityEngine;
 
-// Deterministic numbers from a text seed (runs, maps, creatures are rebuilt from their seed).
-// Only the seed and the number of generations are kept: the generator is replayed from them.
+// Deterministic numbers from a text seed; only the seed and the number of generations are kept, then replayed
 [Serializable]
 public class SeededNumberGenerator
 {

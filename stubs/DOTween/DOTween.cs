@@ -14,11 +14,11 @@ namespace DG.Tweening
 
         static DOTween()
         {
-            Ops<float>.Set((a, b, p) => a + (b - a) * p, (a, b) => a + b, (a, b) => Math.Abs(b - a));
-            Ops<int>.Set((a, b, p) => (int)Math.Round(a + (b - a) * p), (a, b) => a + b, (a, b) => Math.Abs(b - a));
-            Ops<Vector2>.Set((a, b, p) => a + (b - a) * p, (a, b) => a + b, (a, b) => (b - a).magnitude);
+            Ops<float>.Set((a, b, p) => a + (b - a) * p, null, (a, b) => Math.Abs(b - a));
+            Ops<int>.Set((a, b, p) => (int)Math.Round(a + (b - a) * p), null, null);
+            Ops<Vector2>.Set((a, b, p) => a + (b - a) * p, (a, b) => a + b, null);
             Ops<Vector3>.Set((a, b, p) => a + (b - a) * p, (a, b) => a + b, (a, b) => (b - a).magnitude);
-            Ops<Color>.Set(Color.LerpUnclamped, (a, b) => new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a), null);
+            Ops<Color>.Set(Color.LerpUnclamped, null, null);
             PlayerLoop.Tick += Update;
         }
 

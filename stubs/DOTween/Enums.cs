@@ -25,14 +25,12 @@ namespace DG.Tweening
 
     public enum LoopType
     {
-        Restart,
-        Yoyo
+        Yoyo = 1
     }
 
     // Every update type advances on the stand-in frame loop's tick.
     public enum UpdateType
     {
-        Normal,
         Fixed = 2
     }
 

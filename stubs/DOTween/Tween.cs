@@ -162,6 +162,6 @@ namespace DG.Tweening
         }
 
         // From(): the end value becomes the start and the current value the end.
-        internal abstract void SetFrom(bool isRelative);
+        internal abstract void SetFrom();
     }
 }

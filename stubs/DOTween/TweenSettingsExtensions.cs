@@ -78,14 +78,14 @@ namespace DG.Tweening
 
         public static T From<T>(this T t, bool isRelative = false) where T : Tweener
         {
-            t.SetFrom(isRelative);
+            t.SetFrom();
             return t;
         }
 
         public static TweenerCore<T1, T2, TPlugOptions> From<T1, T2, TPlugOptions>(this TweenerCore<T1, T2, TPlugOptions> t, T2 fromValue,
             bool setImmediately = true, bool isRelative = false) where TPlugOptions : struct
         {
-            t.SetStart(isRelative ? Ops<T2>.Add(t.getter(), fromValue) : fromValue, setImmediately);
+            t.SetStart(fromValue);
             return t;
         }
 
@@ -93,8 +93,8 @@ namespace DG.Tweening
             bool setImmediately = true, bool isRelative = false)
         {
             Color from = t.getter();
-            from.a = isRelative ? from.a + fromAlphaValue : fromAlphaValue;
-            t.SetStart(from, setImmediately);
+            from.a = fromAlphaValue;
+            t.SetStart(from);
             return t;
         }
 

@@ -47,22 +47,18 @@ namespace DG.Tweening.Core
             }
         }
 
-        internal override void SetFrom(bool isRelative)
+        internal override void SetFrom()
         {
-            T2 current = getter();
-            T2 from = isRelative ? Ops<T2>.Add(current, endValue) : endValue;
-            endValue = current;
-            SetStart(from, true);
+            T2 from = endValue;
+            endValue = getter();
+            SetStart(from);
         }
 
-        internal void SetStart(T2 from, bool setImmediately)
+        internal void SetStart(T2 from)
         {
             startValue = from;
             startSet = true;
-            if (setImmediately)
-            {
-                setter(from);
-            }
+            setter(from);
         }
     }
 

@@ -19,7 +19,6 @@ namespace DG.DeAudio
         float fadeTo;
         float fadeStart;
         float fadeTime = -1;
-        bool fadeUnscaled;
 
         internal DeAudioSource(AudioClip clip, float volume, bool loop)
         {
@@ -76,24 +75,23 @@ namespace DG.DeAudio
 
         public void FadeFrom(float fromVolume, float time = 1.5f)
         {
-            StartFade(fromVolume, playVolume, time, true);
+            StartFade(fromVolume, playVolume, time);
             fadingOut = false;
         }
 
         public void FadeOut(float time = 1.5f, bool ignoreTimeScale = true, FadeBehaviour onCompleteBehaviour = FadeBehaviour.Stop)
         {
             Advance();
-            StartFade(volume, 0, time, ignoreTimeScale);
+            StartFade(volume, 0, time);
             fadingOut = true;
         }
 
-        void StartFade(float from, float to, float time, bool unscaled)
+        void StartFade(float from, float to, float time)
         {
             volume = fadeFrom = from;
             fadeTo = to;
             fadeTime = time;
-            fadeUnscaled = unscaled;
-            fadeStart = unscaled ? Time.unscaledTime : Time.time;
+            fadeStart = Time.unscaledTime;
             Advance();
         }
 
@@ -103,7 +101,7 @@ namespace DG.DeAudio
             {
                 return;
             }
-            float t = fadeTime == 0 ? 1 : ((fadeUnscaled ? Time.unscaledTime : Time.time) - fadeStart) / fadeTime;
+            float t = fadeTime == 0 ? 1 : (Time.unscaledTime - fadeStart) / fadeTime;
             volume = fadeFrom + (fadeTo - fadeFrom) * Mathf.Clamp01(t);
             if (t < 1)
             {

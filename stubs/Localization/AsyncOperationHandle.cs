@@ -1,7 +1,6 @@
 // Stand-in for UnityEngine.ResourceManagement.AsyncOperations.AsyncOperationHandle<TObject>: a plain stand-in, not Unity's code.
 // Every operation here is complete when it is handed out; `yield return handle` ends at once.
 using System.Collections;
-using System.Threading.Tasks;
 
 namespace UnityEngine.ResourceManagement.AsyncOperations
 {
@@ -13,8 +12,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         }
 
         public TObject Result { get; }
-        public bool IsDone => true;
-        public Task<TObject> Task => System.Threading.Tasks.Task.FromResult(Result);
         object IEnumerator.Current => null;
         bool IEnumerator.MoveNext() => false;
         void IEnumerator.Reset() { }

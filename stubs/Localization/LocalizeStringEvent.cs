@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Localization.Components.LocalizeStringEvent: a plain stand-in, not Unity's code.
-// While enabled it listens to its LocalizedString and hands each localized value to OnUpdateString.
+// While enabled it listens to its LocalizedString and hands each localized value to its update event.
 using UnityEngine.Events;
 
 namespace UnityEngine.Localization.Components
@@ -9,8 +9,6 @@ namespace UnityEngine.Localization.Components
         [SerializeField] private LocalizedString m_StringReference = new LocalizedString();
         [SerializeField] private UnityEvent<string> m_UpdateString = new UnityEvent<string>();
         [System.NonSerialized] private LocalizedString listenedTo;
-
-        public UnityEvent<string> OnUpdateString => m_UpdateString;
 
         public LocalizedString StringReference
         {

@@ -1,10 +1,9 @@
 // Stand-in for UnityEngine.Localization.LocalizedString: a plain stand-in, not Unity's code.
 // Looks the entry up in the selected (or override) locale's table, then in its FallbackLocale's; if neither has it,
-// the entry key is shown. Smart entries get {name} from the local variables, then {0} / {Member} from the arguments.
+// the entry key is shown. Smart entries get {name} from the local variables.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using UnityEngine.Localization.Metadata;
 using UnityEngine.Localization.Settings;
@@ -81,7 +80,7 @@ namespace UnityEngine.Localization
             return true;
         }
 
-        public string GetLocalizedString(params object[] arguments)
+        public string GetLocalizedString()
         {
             if (IsEmpty)
             {
@@ -95,9 +94,10 @@ namespace UnityEngine.Localization
             }
             if (entry.IsSmart)
             {
-                return Regex.Replace(entry.Value, @"\{([^{}:]+)\}", match => TryGetValue(match.Groups[1].Value, arguments, out var value) ? Convert.ToString(value, CultureInfo.CurrentCulture) : match.Value);
+                return Regex.Replace(entry.Value, @"\{([^{}:]+)\}", match => variables != null && variables.TryGetValue(match.Groups[1].Value, out var variable)
+                    ? Convert.ToString(variable?.GetSourceValue(null), CultureInfo.CurrentCulture) : match.Value);
             }
-            return arguments.Length > 0 ? string.Format(entry.Value, arguments) : entry.Value;
+            return entry.Value;
         }
 
         private StringTableEntry FindEntry(Locale locale)
@@ -109,37 +109,6 @@ namespace UnityEngine.Localization
             var table = LocalizationSettings.StringDatabase.GetTable(m_TableReference, locale);
             var entry = string.IsNullOrEmpty(m_TableEntryReference.Key) ? table.GetEntry(m_TableEntryReference.KeyId) : table.GetEntry(m_TableEntryReference.Key);
             return string.IsNullOrEmpty(entry?.Value) ? null : entry;
-        }
-
-        private bool TryGetValue(string name, object[] arguments, out object value)
-        {
-            value = null;
-            if (variables != null && variables.TryGetValue(name, out var variable))
-            {
-                value = variable?.GetSourceValue(null);
-                return true;
-            }
-            if (int.TryParse(name, out var index))
-            {
-                if (index < 0 || index >= arguments.Length)
-                {
-                    return false;
-                }
-                value = arguments[index];
-                return true;
-            }
-            foreach (var argument in arguments)
-            {
-                var type = argument?.GetType();
-                var property = type?.GetProperty(name, BindingFlags.Public | BindingFlags.Instance);
-                var field = type?.GetField(name, BindingFlags.Public | BindingFlags.Instance);
-                if (property != null || field != null)
-                {
-                    value = property != null ? property.GetValue(argument) : field.GetValue(argument);
-                    return true;
-                }
-            }
-            return false;
         }
 
         private void OnSelectedLocaleChanged(Locale locale)

@@ -1,7 +1,6 @@
 // Stand-in for Cysharp's UniTask (Cysharp.Threading.Tasks): a plain stand-in over Task, not the vendor's code.
 using System;
 using System.Runtime.CompilerServices;
-using System.Threading;
 using System.Threading.Tasks;
 using Cysharp.Threading.Tasks.CompilerServices;
 using UnityEngine;
@@ -23,12 +22,12 @@ namespace Cysharp.Threading.Tasks
             return (task ?? Task.CompletedTask).GetAwaiter();
         }
 
-        public static UniTask Delay(int millisecondsDelay, bool ignoreTimeScale = false, PlayerLoopTiming delayTiming = PlayerLoopTiming.Update, CancellationToken cancellationToken = default)
+        public static UniTask Delay(int millisecondsDelay, bool ignoreTimeScale = false, PlayerLoopTiming delayTiming = PlayerLoopTiming.Update)
         {
-            return WaitForSeconds(millisecondsDelay / 1000f, ignoreTimeScale, delayTiming, cancellationToken);
+            return WaitForSeconds(millisecondsDelay / 1000f, ignoreTimeScale, delayTiming);
         }
 
-        public static UniTask WaitForSeconds(float duration, bool ignoreTimeScale = false, PlayerLoopTiming delayTiming = PlayerLoopTiming.Update, CancellationToken cancellationToken = default)
+        public static UniTask WaitForSeconds(float duration, bool ignoreTimeScale = false, PlayerLoopTiming delayTiming = PlayerLoopTiming.Update)
         {
             int frame = Time.frameCount;
             float elapsed = 0f;
@@ -40,29 +39,29 @@ namespace Cysharp.Threading.Tasks
                 }
                 elapsed += ignoreTimeScale ? Time.unscaledDeltaTime : Time.deltaTime;
                 return elapsed >= duration - 1e-5f;
-            }, cancellationToken);
+            });
         }
 
-        public static UniTask DelayFrame(int delayFrameCount, PlayerLoopTiming delayTiming = PlayerLoopTiming.Update, CancellationToken cancellationToken = default)
+        public static UniTask DelayFrame(int delayFrameCount, PlayerLoopTiming delayTiming = PlayerLoopTiming.Update)
         {
             int end = Time.frameCount + delayFrameCount;
-            return UniTaskLoop.Wait(() => Time.frameCount >= end, cancellationToken);
+            return UniTaskLoop.Wait(() => Time.frameCount >= end);
         }
 
-        public static UniTask NextFrame(PlayerLoopTiming timing = PlayerLoopTiming.Update, CancellationToken cancellationToken = default)
+        public static UniTask NextFrame(PlayerLoopTiming timing = PlayerLoopTiming.Update)
         {
-            return DelayFrame(1, timing, cancellationToken);
+            return DelayFrame(1, timing);
         }
 
         // Unity 2023.1+ form: ends at the end of the current frame (here: on this frame's tick).
-        public static UniTask WaitForEndOfFrame(CancellationToken cancellationToken = default)
+        public static UniTask WaitForEndOfFrame()
         {
-            return DelayFrame(0, PlayerLoopTiming.Update, cancellationToken);
+            return DelayFrame(0, PlayerLoopTiming.Update);
         }
 
-        public static UniTask WaitUntil(Func<bool> predicate, PlayerLoopTiming timing = PlayerLoopTiming.Update, CancellationToken cancellationToken = default)
+        public static UniTask WaitUntil(Func<bool> predicate, PlayerLoopTiming timing = PlayerLoopTiming.Update)
         {
-            return UniTaskLoop.Wait(predicate, cancellationToken);
+            return UniTaskLoop.Wait(predicate);
         }
     }
 

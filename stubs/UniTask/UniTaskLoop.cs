@@ -1,7 +1,6 @@
 // Stand-in for UniTask's player-loop runner (Cysharp.Threading.Tasks): a plain stand-in, not the vendor's code.
 using System;
 using System.Collections.Generic;
-using System.Threading;
 using System.Threading.Tasks;
 using UnityEngine;
 
@@ -17,22 +16,13 @@ namespace Cysharp.Threading.Tasks
             PlayerLoop.Tick += Tick;
         }
 
-        internal static UniTask Wait(Func<bool> isDone, CancellationToken cancellationToken)
+        internal static UniTask Wait(Func<bool> isDone)
         {
-            if (cancellationToken.IsCancellationRequested)
-            {
-                return new UniTask(Task.FromCanceled(cancellationToken));
-            }
             var source = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
-            CancellationTokenRegistration registration = cancellationToken.Register(() => source.TrySetCanceled(cancellationToken));
             lock (waits)
             {
                 waits.Add(() =>
                 {
-                    if (source.Task.IsCompleted)
-                    {
-                        return true;
-                    }
                     try
                     {
                         if (!isDone())
@@ -45,7 +35,6 @@ namespace Cysharp.Threading.Tasks
                     {
                         source.TrySetException(e);
                     }
-                    registration.Dispose();
                     return true;
                 });
             }

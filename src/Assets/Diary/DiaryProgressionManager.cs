@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using UnityEngine;
 
-// The run's progress through the diary, kept in the run save: its seed, the encounter to choose next and the diary
-// event after each encounter won, the tutorial's events in order, then the final boss (or endless waves).
-// A battle won comes back through OnFinishBattle, a diary event completed through LoadNextEvent.
+// The run's progress through the diary (kept in the run save): encounters, their diary events, then the final boss
 public class DiaryProgressionManager : MonoBehaviour
 {
     private enum BattleType
@@ -91,8 +89,7 @@ public class DiaryProgressionManager : MonoBehaviour
             encounter.GenerateBossPhases(ConstantsManager.BattleConfig, generator), encounter));
     }
 
-    // An encounter won leads to its diary event; a fight started by an event ends that event; a boss won (when it
-    // is not the last) leads to the next boss
+    // An encounter won leads to its diary event, an event's fight ends that event, a boss won to the next boss
     public void OnFinishBattle()
     {
         if (currentBattle == BattleType.Encounter)
@@ -208,8 +205,7 @@ public class DiaryProgressionManager : MonoBehaviour
         }
     }
 
-    // The same seed and encounter give the same choices: one of the encounter's biomes each (endless waves past the
-    // encounters), the food rewards and a diary event, all different between the choices
+    // Same seed and encounter, same choices: each a different biome (or endless wave), rewards and diary event
     private List<EncounterChoice> GenerateEncounterChoices()
     {
         BattleConfigScriptableObject config = ConstantsManager.BattleConfig;

@@ -6,8 +6,7 @@ using DG.Tweening;
 using DisplayScripts;
 using UnityEngine;
 
-// The run's items menu outside of battle: the player's items on the left, their creatures on the right; pressing an
-// item then a creature uses the item on that creature
+// The items menu outside of battle: pressing an item (left) then a creature (right) uses the item on it
 public class ItemsOutsideBattleMenu : MonoBehaviour, ICardHolder
 {
     [SerializeField] private GameObject menuPanel;
@@ -170,8 +169,7 @@ public class ItemsOutsideBattleMenu : MonoBehaviour, ICardHolder
         isUsingItem = false;
     }
 
-    // Uses the item on the creature; a used item leaves the run's items (unless it has infinite uses), then the
-    // creature's effects hear of it
+    // A used item leaves the run's items unless it has infinite uses; then the creature's effects hear of it
     private async Task UseItemOnCreature(ItemInstance item, CreatureInstance target)
     {
         if (item.ItemEffect == null || !await item.ItemEffect.UseItem(target))

@@ -3,8 +3,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Udar.SceneManager;
 
-// The title scene's start: loads the saves, offers to continue the saved run, and starts a new run (once its game
-// mode, difficulty and boss are chosen) or the saved one by loading the map scene
+// The title scene's start: loads the saves, then starts a new run or continues the saved one in the map scene
 public class TitleScreen : MonoBehaviour
 {
     [SerializeField] private string discordLink;

@@ -2,8 +2,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
-// Passes the clicks and scrolls this element receives down to the elements under it (its parents), or the scrolls
-// to a given scroll rect
+// Passes the clicks and scrolls this element receives on to its parents, or the scrolls to a given scroll rect
 public class PassOnPointerEvent : MonoBehaviour, IPointerClickHandler, IScrollHandler
 {
     public bool passDownClickEvent;

@@ -2,8 +2,7 @@ using System;
 using System.Collections.Generic;
 using Sirenix.Serialization;
 
-// The values of one save file by key (the run's or the global one); SaveManager writes it whole with Odin.
-// Get throws when the key is missing or holds another type: SaveManager then returns the caller's default.
+// One save file's values by key; Get throws on a missing key or another type (SaveManager then uses the default)
 [Serializable]
 public class SaveData
 {

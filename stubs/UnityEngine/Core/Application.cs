@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine.Application: a plain stand-in, not Unity's code.
 // persistentDataPath defaults to a folder under the user's local data; the host may set it (SetPersistentDataPath).
-// Quit only raises QuitRequested, which the host reads.
 using System;
 using System.Globalization;
 using System.IO;
@@ -49,6 +48,7 @@ namespace UnityEngine
             }
         }
 
+        // Stand-in only: Quit asks the host to end its frame loop
         public static bool QuitRequested { get; private set; }
 
         public static void SetPersistentDataPath(string path)

@@ -3,7 +3,6 @@ namespace UnityEngine
 {
     public enum FindObjectsSortMode
     {
-        None,
-        InstanceID
+        None
     }
 }

@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine.JsonUtility on Newtonsoft.Json: a plain stand-in, not Unity's code.
-// Unity's field rules (public or [SerializeField] fields, no properties; [Serializable] classes nested; Lists and
-// arrays); Unity Object fields written as {"instanceID": N} and read back to the live object with that id.
+// Unity's field rules; a Unity Object field is read from {"instanceID": N} as the live object with that id.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -16,30 +15,8 @@ namespace UnityEngine
         private static readonly JsonSerializerSettings settings = new JsonSerializerSettings
         {
             ContractResolver = new Resolver(),
-            ObjectCreationHandling = ObjectCreationHandling.Replace,
-            ReferenceLoopHandling = ReferenceLoopHandling.Ignore
+            ObjectCreationHandling = ObjectCreationHandling.Replace
         };
-
-        public static string ToJson(object obj) => ToJson(obj, false);
-
-        public static string ToJson(object obj, bool prettyPrint)
-            => obj == null ? "" : JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, settings);
-
-        public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
-
-        public static object FromJson(string json, Type type)
-        {
-            if (typeof(Object).IsAssignableFrom(type))
-            {
-                throw new ArgumentException($"Cannot deserialize JSON to new instances of type '{type.Name}.'");
-            }
-            object result = string.IsNullOrEmpty(json) ? null : JsonConvert.DeserializeObject(json, type, settings);
-            if (result != null && !type.IsValueType)
-            {
-                UnitySerialization.FillNulls(result, 0);
-            }
-            return result;
-        }
 
         public static void FromJsonOverwrite(string json, object objectToOverwrite)
         {
@@ -83,7 +60,6 @@ namespace UnityEngine
                 contract.DefaultCreator = () => UnitySerialization.New(objectType);
                 if (typeof(ISerializationCallbackReceiver).IsAssignableFrom(objectType))
                 {
-                    contract.OnSerializingCallbacks.Add((o, _) => ((ISerializationCallbackReceiver)o).OnBeforeSerialize());
                     contract.OnDeserializedCallbacks.Add((o, _) => ((ISerializationCallbackReceiver)o).OnAfterDeserialize());
                 }
                 return contract;

@@ -50,14 +50,11 @@ namespace UnityEngine
 
         internal static Object FindById(int id) => Live.TryGetValue(id, out Object o) ? o : null;
 
-        public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null, false);
+        public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null);
 
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Clone(original, parent, false);
+        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Clone(original, parent);
 
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
-            => (T)Clone(original, parent, worldPositionStays);
-
-        private static Object Clone(Object original, Transform parent, bool worldPositionStays)
+        private static Object Clone(Object original, Transform parent)
         {
             if (IsNull(original))
             {
@@ -84,7 +81,7 @@ namespace UnityEngine
             root.name = source.name + "(Clone)";
             if (parent != null)
             {
-                root.transform.Reparent(parent, worldPositionStays);
+                root.transform.Reparent(parent, false);
             }
             root.RefreshTree();
             return copy.Map[original];

@@ -21,7 +21,7 @@ namespace UnityEngine
             MainThreadContext.Instance.Drain();
             MonoBehaviour.RunStarts();
             fixedTime = Math.Min(fixedTime + Time.deltaTime, 1f / 3f);
-            while (Time.fixedDeltaTime > 0f && fixedTime >= Time.fixedDeltaTime)
+            while (fixedTime >= Time.fixedDeltaTime)
             {
                 fixedTime -= Time.fixedDeltaTime;
                 MonoBehaviour.RunMessage("FixedUpdate");

@@ -4,9 +4,6 @@ namespace UnityEngine
     public enum RuntimeInitializeLoadType
     {
         AfterSceneLoad,
-        BeforeSceneLoad,
-        AfterAssembliesLoaded,
-        BeforeSplashScreen,
-        SubsystemRegistration
+        BeforeSceneLoad
     }
 }

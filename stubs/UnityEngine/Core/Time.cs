@@ -11,13 +11,11 @@ namespace UnityEngine
 
         public static float unscaledDeltaTime { get; private set; }
 
-        public static float time => (float)ScaledNow;
-
         public static float unscaledTime => (float)UnscaledNow;
 
         public static int frameCount { get; private set; }
 
-        public static float fixedDeltaTime { get; set; } = 0.02f;
+        public static float fixedDeltaTime { get; } = 0.02f;
 
         public static float timeScale
         {

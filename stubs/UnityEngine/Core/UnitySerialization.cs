@@ -1,8 +1,6 @@
 // Unity's field serialization rules, for the stand-in's Instantiate, AddComponent/CreateInstance and JsonUtility:
-// a plain stand-in, not Unity's code. Serialized: instance fields, public or [SerializeField]/[SerializeReference],
-// not [NonSerialized], readonly or const, of a serializable type (primitive, enum, string, Unity Object reference,
-// non-abstract [Serializable] class or struct, UnityEngine struct, List<T> or T[] of those). A copy is deep; an instance
-// met twice in one copy is copied once (so cycles end), and nesting stops at Unity's depth limit of 10.
+// a plain stand-in, not Unity's code. Public or [SerializeField]/[SerializeReference] instance fields of serializable
+// types, not [NonSerialized] or readonly. A copy is deep, copies a shared instance once and stops at depth 10.
 using System;
 using System.Collections;
 using System.Collections.Concurrent;

@@ -5,13 +5,7 @@ namespace UnityEngine
 {
     public class AudioClip : Object
     {
-        private int samples;
-        private int frequency;
-
-        public float length => frequency > 0 ? (float)samples / frequency : 0f;
-
-        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
-            new AudioClip { name = name, samples = lengthSamples, frequency = frequency };
+        public float length { get; }
     }
 
     public class AudioSource : Behaviour
@@ -30,7 +24,5 @@ namespace UnityEngine.Audio
             parameters[name] = value;
             return true;
         }
-
-        public bool GetFloat(string name, out float value) => parameters.TryGetValue(name, out value);
     }
 }

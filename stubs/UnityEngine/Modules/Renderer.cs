@@ -15,7 +15,7 @@ namespace UnityEngine
 
         public float startWidth { get; set; } = 1f;
         public float endWidth { get; set; } = 1f;
-        public AnimationCurve widthCurve { get; set; } = new AnimationCurve(new Keyframe(0f, 1f));
+        public AnimationCurve widthCurve { get; set; }
 
         public int positionCount
         {

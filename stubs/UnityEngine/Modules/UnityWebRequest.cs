@@ -12,16 +12,13 @@ namespace UnityEngine.Networking
 {
     public class UnityWebRequest : IDisposable
     {
-        public const string kHttpVerbGET = "GET";
         public const string kHttpVerbPOST = "POST";
 
         public enum Result
         {
-            InProgress,
-            Success,
+            Success = 1,
             ConnectionError,
-            ProtocolError,
-            DataProcessingError
+            ProtocolError
         }
 
         private static readonly HttpClient Client = new HttpClient();
@@ -69,7 +66,7 @@ namespace UnityEngine.Networking
             if (uploadHandler != null)
             {
                 request.Content = new ByteArrayContent(uploadHandler.data ?? Array.Empty<byte>());
-                request.Content.Headers.ContentType = MediaTypeHeaderValue.Parse(uploadHandler.contentType ?? "application/octet-stream");
+                request.Content.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
             }
             foreach (KeyValuePair<string, string> header in headers)
             {
@@ -116,7 +113,6 @@ namespace UnityEngine.Networking
     public abstract class UploadHandler
     {
         public byte[] data { get; protected set; }
-        public string contentType { get; set; }
     }
 
     public sealed class UploadHandlerRaw : UploadHandler

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Keyframe and AnimationCurve: stored keys evaluated linearly, not Unity's code.
+// Stand-in for UnityEngine.Keyframe and AnimationCurve: stored keys, not Unity's code.
 using System;
 
 namespace UnityEngine
@@ -14,9 +14,6 @@ namespace UnityEngine
             m_Time = time;
             m_Value = value;
         }
-
-        public float time => m_Time;
-        public float value => m_Value;
     }
 
     [Serializable]
@@ -26,30 +23,7 @@ namespace UnityEngine
 
         public AnimationCurve(params Keyframe[] keys)
         {
-            m_Keys = keys ?? Array.Empty<Keyframe>();
-            Array.Sort(m_Keys, (a, b) => a.time.CompareTo(b.time));
-        }
-
-        public float Evaluate(float time)
-        {
-            if (m_Keys.Length == 0)
-            {
-                return 0f;
-            }
-            if (time <= m_Keys[0].time)
-            {
-                return m_Keys[0].value;
-            }
-            for (int i = 1; i < m_Keys.Length; i++)
-            {
-                Keyframe a = m_Keys[i - 1], b = m_Keys[i];
-                if (time <= b.time)
-                {
-                    float span = b.time - a.time;
-                    return span <= 0f ? b.value : a.value + (b.value - a.value) * (time - a.time) / span;
-                }
-            }
-            return m_Keys[m_Keys.Length - 1].value;
+            m_Keys = keys;
         }
     }
 }

@@ -23,7 +23,5 @@ namespace UnityEngine
         public float y => m_YMin;
         public float width => m_Width;
         public float height => m_Height;
-
-        public override string ToString() => $"(x:{x:F2}, y:{y:F2}, width:{width:F2}, height:{height:F2})";
     }
 }

@@ -8,9 +8,5 @@ namespace UnityEngine
     {
         public int x;
         public int y;
-
-        public Vector2Int(int x, int y) { this.x = x; this.y = y; }
-
-        public override string ToString() => $"({x}, {y})";
     }
 }

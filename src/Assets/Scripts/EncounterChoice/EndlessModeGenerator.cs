@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 
-// Endless mode: once the run's encounters are fought, waves of endless abominations follow and never end.
-// The battle adds this token modifier in endless mode: each endless abomination carries attack tokens that grow
-// with the wave, on the ramp of Oppression's extra damage.
+// Endless mode's waves after the encounters; its token modifier gives endless abominations Oppression's extra damage
 public class EndlessModeGenerator : ITokenModifier
 {
     public static ITokenModifier TokenModifier { get; } = new EndlessModeGenerator();

@@ -6,8 +6,7 @@ using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.UI;
 using UnityEngine.UI;
 
-// The game's input actions (UI navigation and the game's own actions, for keyboard, mouse and controller), whether
-// the player is using the mouse or a keyboard/controller, and the selection of UI elements for the latter.
+// The game's input actions, whether the player uses the mouse or a keyboard/controller, and UI selection
 public class InputManager : MonoBehaviour
 {
     private static InputActionAsset actions;
@@ -159,8 +158,7 @@ public class InputManager : MonoBehaviour
         return gameObject.GetComponentsInChildren<Graphic>().Any(graphic => graphic.raycastTarget && Contains(graphic, mousePosition));
     }
 
-    // Whether a raycast target of a canvas drawn above the selectable's covers its centre (the selectable's own
-    // children and the obstructers that don't count left out)
+    // Whether a raycast target on a canvas above the selectable's (not its own, nor the ignored ones) covers its centre
     public static bool IsSelectableObstructed(Selectable selectable, bool selectablesOnly, List<GameObject> obstructersThatDontCount)
     {
         RectTransform rect = selectable.transform as RectTransform;

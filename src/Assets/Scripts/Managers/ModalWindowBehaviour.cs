@@ -6,8 +6,7 @@ using UnityEngine;
 using UnityEngine.Localization;
 using UnityEngine.UI;
 
-// A modal window (BattleConfig's modalWindowPrefab): a title, a message, a stamp and one button per option; it gives
-// back the option chosen (cancel chooses the first one) and then closes itself
+// A modal window: gives back the option chosen (cancel chooses the first one), then closes itself
 public class ModalWindowBehaviour : MonoBehaviour
 {
     public enum StampType

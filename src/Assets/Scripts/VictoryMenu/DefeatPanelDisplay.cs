@@ -2,18 +2,14 @@ using System;
 using DG.DeAudio;
 using DG.Tweening;
 using UnityEngine;
-using UnityEngine.SceneManagement;
-using Udar.SceneManager;
 
-// The panel shown when the player loses a battle: the last turn can still be undone from it, until the player
-// accepts the defeat; then the real death menu ends the run (run save deleted, XP earned) and leads to the title
+// Shown when a battle is lost: the turn can still be undone until the player accepts the defeat, which ends the run
 public class DefeatPanelDisplay : MonoBehaviour
 {
     [SerializeField] private GameObject mainPanel;
     [SerializeField] private GameObject realDeathPanel;
     [SerializeField] private RectTransform undoButton;
     [SerializeField] private BattleManager battleManager;
-    [SerializeField] private SceneField titleScene;
     [SerializeField] private DeAudioClipData defeatJingle;
 
     public static DefeatPanelDisplay Instance { get; private set; }
@@ -82,11 +78,5 @@ public class DefeatPanelDisplay : MonoBehaviour
         await ExperiencePanel.Instance.ShowPanel(xpToEarn);
         await XpManager.GainXp(xpToEarn, ExperiencePanel.Instance.XpBar);
         await SaveManager.SaveGlobalDataToDisk();
-    }
-
-    public async void ReturnToTitleScreen()
-    {
-        await FadeManager.FadeIn(0.5f);
-        SceneManager.LoadScene(titleScene.BuildIndex);
     }
 }

@@ -2,8 +2,7 @@ using UnityEngine;
 
 namespace DisplayScripts
 {
-    // The base of a card's display (creature or item): the card's parts that hover, animate, drag and press it,
-    // the holder that spawned it and the state of its appear/disappear animations
+    // The base of a card's display (creature or item): its parts, its holder and its appear/disappear state
     public abstract class AbstractCardDisplayer : MonoBehaviour
     {
         [SerializeField] private ButtonSelectedHandler buttonSelectedHandler;

@@ -10,8 +10,6 @@ namespace UnityEngine.SceneManagement
 
         internal int Handle { get; }
 
-        public int buildIndex => SceneManager.BuildIndexOf(Handle);
-
         public string name => SceneManager.NameOf(Handle);
     }
 }

@@ -1,8 +1,6 @@
-// Stand-in for UnityEngine.SceneManagement.SceneManager: a plain stand-in, not Unity's code.
-// There are no scene files: a scene is a build index and its objects (the roots made while it was active).
-// At start one scene is loaded, build index 0. A load or unload completes at the start of the next frame: a single load
-// destroys the objects of the loaded scenes except DontDestroyOnLoad ones; an unload destroys that scene's objects.
-// A scene is named "Scene <index>" unless the host names it (SetSceneName).
+// Stand-in for UnityEngine.SceneManagement.SceneManager: a plain stand-in, not Unity's code. No scene files: a scene is
+// a build index (0 at start) and the roots made while it was active. Loads and unloads complete on the next frame and
+// destroy the replaced scenes' objects (not DontDestroyOnLoad ones). Named "Scene <index>" unless SetSceneName names it.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -31,17 +31,16 @@ namespace UnityEngine.EventSystems
         public enum InputButton
         {
             Left = 0,
-            Right = 1,
-            Middle = 2
+            Right = 1
         }
 
         public PointerEventData(EventSystem eventSystem) : base(eventSystem)
         {
         }
 
-        public InputButton button { get; set; }
+        public InputButton button { get; }
 
-        public Vector2 scrollDelta { get; set; }
+        public Vector2 scrollDelta { get; }
     }
 
     public class AxisEventData : BaseEventData

@@ -15,11 +15,7 @@ namespace UnityEngine.EventSystems
 
         public static EventSystem current => m_EventSystems.Count > 0 ? m_EventSystems[0] : null;
 
-        public bool sendNavigationEvents
-        {
-            get => m_sendNavigationEvents;
-            set => m_sendNavigationEvents = value;
-        }
+        public bool sendNavigationEvents => m_sendNavigationEvents;
 
         public GameObject firstSelectedGameObject
         {

@@ -9,26 +9,17 @@ namespace UnityEngine.EventSystems
     {
         PointerEnter = 0,
         PointerExit = 1,
-        PointerDown = 2,
-        PointerUp = 3,
         PointerClick = 4,
-        Drag = 5,
-        Drop = 6,
         Scroll = 7,
-        UpdateSelected = 8,
         Select = 9,
         Deselect = 10,
         Move = 11,
-        InitializePotentialDrag = 12,
-        BeginDrag = 13,
-        EndDrag = 14,
         Submit = 15,
         Cancel = 16
     }
 
-    public class EventTrigger : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler, IPointerUpHandler,
-        IPointerClickHandler, IDragHandler, IDropHandler, IScrollHandler, ISelectHandler, IDeselectHandler, IMoveHandler,
-        IBeginDragHandler, IEndDragHandler, ISubmitHandler, ICancelHandler
+    public class EventTrigger : MonoBehaviour, IPointerClickHandler, IScrollHandler, ISelectHandler, IDeselectHandler, IMoveHandler,
+        ISubmitHandler, ICancelHandler
     {
         [Serializable]
         public class TriggerEvent : UnityEvent<BaseEventData>
@@ -44,11 +35,7 @@ namespace UnityEngine.EventSystems
 
         [SerializeField] private List<Entry> m_Delegates;
 
-        public List<Entry> triggers
-        {
-            get => m_Delegates ??= new List<Entry>();
-            set => m_Delegates = value;
-        }
+        public List<Entry> triggers => m_Delegates ??= new List<Entry>();
 
         private void Execute(EventTriggerType id, BaseEventData eventData)
         {
@@ -61,19 +48,11 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        public virtual void OnPointerEnter(PointerEventData eventData) => Execute(EventTriggerType.PointerEnter, eventData);
-        public virtual void OnPointerExit(PointerEventData eventData) => Execute(EventTriggerType.PointerExit, eventData);
-        public virtual void OnPointerDown(PointerEventData eventData) => Execute(EventTriggerType.PointerDown, eventData);
-        public virtual void OnPointerUp(PointerEventData eventData) => Execute(EventTriggerType.PointerUp, eventData);
         public virtual void OnPointerClick(PointerEventData eventData) => Execute(EventTriggerType.PointerClick, eventData);
-        public virtual void OnDrag(PointerEventData eventData) => Execute(EventTriggerType.Drag, eventData);
-        public virtual void OnDrop(PointerEventData eventData) => Execute(EventTriggerType.Drop, eventData);
         public virtual void OnScroll(PointerEventData eventData) => Execute(EventTriggerType.Scroll, eventData);
         public virtual void OnSelect(BaseEventData eventData) => Execute(EventTriggerType.Select, eventData);
         public virtual void OnDeselect(BaseEventData eventData) => Execute(EventTriggerType.Deselect, eventData);
         public virtual void OnMove(AxisEventData eventData) => Execute(EventTriggerType.Move, eventData);
-        public virtual void OnBeginDrag(PointerEventData eventData) => Execute(EventTriggerType.BeginDrag, eventData);
-        public virtual void OnEndDrag(PointerEventData eventData) => Execute(EventTriggerType.EndDrag, eventData);
         public virtual void OnSubmit(BaseEventData eventData) => Execute(EventTriggerType.Submit, eventData);
         public virtual void OnCancel(BaseEventData eventData) => Execute(EventTriggerType.Cancel, eventData);
     }

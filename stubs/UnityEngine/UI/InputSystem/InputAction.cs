@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.InputSystem.InputAction, InputBinding and InputActionType: a plain stand-in, not Unity's code.
-// Bindings "<Keyboard>/key" and "<Mouse>/leftButton|rightButton|middleButton" read the legacy Input's host-fed keys;
+// Bindings "<Keyboard>/key" and "<Mouse>/leftButton|rightButton" read the legacy Input's host-fed keys;
 // "<Mouse>/position" and "<Mouse>/scroll" read its mouse values; any other device (Gamepad...) is never actuated.
 using System;
 using System.Collections.Generic;
@@ -43,7 +43,6 @@ namespace UnityEngine.InputSystem
                 {
                     "leftbutton" => KeyCode.Mouse0,
                     "rightbutton" => KeyCode.Mouse1,
-                    "middlebutton" => KeyCode.Mouse2,
                     _ => KeyCode.None
                 };
             }
@@ -54,10 +53,6 @@ namespace UnityEngine.InputSystem
             if (control.Equals("enter", StringComparison.OrdinalIgnoreCase))
             {
                 return KeyCode.Return;
-            }
-            if (control.Length == 1 && char.IsDigit(control[0]))
-            {
-                return KeyCode.Alpha0 + (control[0] - '0');
             }
             return control.Length > 0 && !char.IsDigit(control[0]) && Enum.TryParse(control, true, out KeyCode key) ? key : KeyCode.None;
         }

@@ -7,11 +7,7 @@ namespace UnityEngine.UI
     {
         [SerializeField] protected RectOffset m_Padding = new RectOffset();
 
-        public RectOffset padding
-        {
-            get => m_Padding;
-            set => m_Padding = value;
-        }
+        public RectOffset padding => m_Padding;
     }
 
     public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup

@@ -51,6 +51,6 @@ namespace UnityEngine.UI
     [Serializable]
     public struct SpriteState
     {
-        public Sprite selectedSprite { get; set; }
+        public Sprite selectedSprite { get; }
     }
 }

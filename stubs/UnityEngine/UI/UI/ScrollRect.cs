@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.UI.ScrollRect: a plain stand-in, not Unity's code. The content's anchored position is the scroll
-// offset within the stored rects (content minus viewport); no layout, no inertia.
+// offset within the stored rects (content minus the scroll rect's own); no layout, no inertia.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -9,18 +9,14 @@ namespace UnityEngine.UI
         [SerializeField] private RectTransform m_Content;
         [SerializeField] private bool m_Horizontal = true;
         [SerializeField] private bool m_Vertical = true;
-        [SerializeField] private float m_ScrollSensitivity = 1f;
-        [SerializeField] private RectTransform m_Viewport;
 
-        public RectTransform content { get => m_Content; set => m_Content = value; }
-        public bool horizontal { get => m_Horizontal; set => m_Horizontal = value; }
-        public bool vertical { get => m_Vertical; set => m_Vertical = value; }
-        public float scrollSensitivity { get => m_ScrollSensitivity; set => m_ScrollSensitivity = value; }
-        public RectTransform viewport { get => m_Viewport; set => m_Viewport = value; }
+        public RectTransform content => m_Content;
+        public bool horizontal => m_Horizontal;
+        public bool vertical => m_Vertical;
 
         private Vector2 ScrollRange()
         {
-            Rect view = (m_Viewport != null ? m_Viewport : GetComponent<RectTransform>()).rect;
+            Rect view = GetComponent<RectTransform>().rect;
             Rect contentRect = m_Content.rect;
             return new Vector2(Mathf.Max(0f, contentRect.width - view.width), Mathf.Max(0f, contentRect.height - view.height));
         }
@@ -66,7 +62,7 @@ namespace UnityEngine.UI
             {
                 delta.y = delta.x;
             }
-            SetContentAnchoredPosition(m_Content.anchoredPosition + delta * m_ScrollSensitivity);
+            SetContentAnchoredPosition(m_Content.anchoredPosition + delta);
         }
     }
 }

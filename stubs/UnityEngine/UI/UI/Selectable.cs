@@ -4,15 +4,12 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class Selectable : UIBehaviour, IMoveHandler, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler,
-        ISelectHandler, IDeselectHandler
+    public class Selectable : UIBehaviour, IMoveHandler, IPointerDownHandler, ISelectHandler, IDeselectHandler
     {
         public enum Transition
         {
             None,
-            ColorTint,
-            SpriteSwap,
-            Animation
+            ColorTint
         }
 
         private static readonly List<Selectable> s_Selectables = new List<Selectable>();
@@ -48,11 +45,7 @@ namespace UnityEngine.UI
             set => m_SpriteState = value;
         }
 
-        public Graphic targetGraphic
-        {
-            get => m_TargetGraphic;
-            set => m_TargetGraphic = value;
-        }
+        public Graphic targetGraphic => m_TargetGraphic;
 
         public Image image => m_TargetGraphic as Image;
 
@@ -186,18 +179,6 @@ namespace UnityEngine.UI
             {
                 EventSystem.current.SetSelectedGameObject(gameObject, eventData);
             }
-        }
-
-        public virtual void OnPointerUp(PointerEventData eventData)
-        {
-        }
-
-        public virtual void OnPointerEnter(PointerEventData eventData)
-        {
-        }
-
-        public virtual void OnPointerExit(PointerEventData eventData)
-        {
         }
 
         public virtual void OnSelect(BaseEventData eventData)

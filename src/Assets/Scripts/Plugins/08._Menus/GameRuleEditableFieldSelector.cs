@@ -5,8 +5,7 @@ using System.Text.RegularExpressions;
 using TMPro;
 using UnityEngine;
 
-// Lets the player choose the value of one rule of the selected game mode (a field of GameRules named by the mode)
-// among a few values, on the current rules of the run about to start
+// Lets the player choose among a few values one editable rule (a GameRules field) of the current rules
 [RequireComponent(typeof(SelectorAppearanceManager))]
 public class GameRuleEditableFieldSelector : MonoBehaviour
 {

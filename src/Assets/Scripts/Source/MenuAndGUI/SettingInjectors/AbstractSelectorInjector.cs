@@ -1,8 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-// A setting chosen with a selector: its options, its default, and the value kept in PlayerPrefs under its key,
-// applied when chosen and again at start (LoadPreference)
+// A setting chosen with a selector, kept in PlayerPrefs, applied when chosen and at start (LoadPreference)
 [RequireComponent(typeof(SelectorAppearanceManager))]
 public abstract class AbstractSelectorInjector : MonoBehaviour
 {

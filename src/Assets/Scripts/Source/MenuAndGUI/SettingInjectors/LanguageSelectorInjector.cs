@@ -3,8 +3,7 @@ using UnityEngine;
 using UnityEngine.Localization;
 using UnityEngine.Localization.Settings;
 
-// The language setting: one option per available locale (custom ones included once loaded); the choice is kept in
-// PlayerPrefs and applied to LocalizationSettings.SelectedLocale
+// The language setting: one option per available locale, kept in PlayerPrefs, applied to the selected locale
 [RequireComponent(typeof(SelectorAppearanceManager))]
 public class LanguageSelectorInjector : MonoBehaviour
 {
