@@ -88,6 +88,7 @@ public static class Program
         Spawn<ConstantsManager>("Constants", ("battleConfig", config));
         Spawn<SaveManager>("SaveManager");
         Spawn<LocalesLoader>("LocalesLoader");
+        Spawn<AchievementsManager>("AchievementsManager");
 
         var canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas));
         GameObject newGame = SpawnButton("New Game", canvas), continueGame = SpawnButton("Continue", canvas),
