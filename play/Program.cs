@@ -91,8 +91,8 @@ public static class Program
         Spawn<AchievementsManager>("AchievementsManager");
 
         var canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas));
-        GameObject newGame = SpawnButton("New Game", canvas), continueGame = SpawnButton("Continue", canvas),
-            gameMode = SpawnButton("Game Mode", canvas);
+        GameObject newGame = SpawnButton("New Game", canvas, 0), continueGame = SpawnButton("Continue", canvas, 1),
+            gameMode = SpawnButton("Game Mode", canvas, 2);
         var eventSystem = new GameObject("EventSystem");
         eventSystem.SetActive(false);
         eventSystem.AddComponent<EventSystem>().firstSelectedGameObject = newGame;
@@ -109,10 +109,12 @@ public static class Program
         continueGame.GetComponent<BetterButton>().onClick.AddListener(titleScreen.ContinueGame);
     }
 
-    static GameObject SpawnButton(string label, GameObject parent)
+    // The buttons stand one under the other, in the order they are made, so that Up and Down move between them
+    static GameObject SpawnButton(string label, GameObject parent, int row)
     {
         var button = new GameObject(label, typeof(RectTransform), typeof(Image), typeof(BetterButton), typeof(ButtonAppearanceManager));
         button.transform.SetParent(parent.transform);
+        button.GetComponent<RectTransform>().anchoredPosition = new Vector2(0f, -100f * row);
         var text = new GameObject("Text", typeof(RectTransform), typeof(TMPro.TextMeshProUGUI));
         text.transform.SetParent(button.transform);
         text.GetComponent<TMPro.TextMeshProUGUI>().text = label;

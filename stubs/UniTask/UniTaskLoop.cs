@@ -6,7 +6,7 @@ using UnityEngine;
 
 namespace Cysharp.Threading.Tasks
 {
-    // Pending waits, stepped once per frame on PlayerLoop.Tick; continuations run through the frame's SynchronizationContext.
+    // Pending waits, stepped once per frame on PlayerLoop.Tick; each awaiting method resumes as soon as its own wait completes.
     internal static class UniTaskLoop
     {
         private static readonly List<Func<bool>> waits = new List<Func<bool>>();
@@ -18,7 +18,7 @@ namespace Cysharp.Threading.Tasks
 
         internal static UniTask Wait(Func<bool> isDone)
         {
-            var source = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+            var source = new TaskCompletionSource();
             lock (waits)
             {
                 waits.Add(() =>

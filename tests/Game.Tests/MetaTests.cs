@@ -89,16 +89,23 @@ public class MetaTests : MetaTest
         Assert.Equal((4, 0), (XpManager.CurrentLevel, XpManager.CurrentExperience));
     }
 
-    [Fact]
-    public void TheExperiencePanelShowsTheXpGainedLevelByLevel()
+    private static ExperiencePanel XpPanel()
     {
-        Game();
         TextMeshProUGUI Text() => new GameObject().AddComponent<TextMeshProUGUI>();
         Image Fill() => new GameObject().AddComponent<Image>();
         var bar = Spawn<XpBar>(("currentLevelText", Text()), ("nextLevelText", Text()), ("numberOfUnlocksLeftText", Text()),
             ("xpGainedText", Text()), ("xpCounterText", Text()), ("xpBarFill", Fill()), ("xpBarPredictedFill", Fill()));
         var panel = Spawn<ExperiencePanel>(("mainPanel", new GameObject().AddComponent<CanvasGroup>().gameObject), ("xpBar", bar));
         RunFrames(1);
+        return panel;
+    }
+
+    [Fact]
+    public void TheExperiencePanelShowsTheXpGainedLevelByLevel()
+    {
+        Game();
+        var panel = XpPanel();
+        var bar = panel.XpBar;
         Run(panel.ShowPanel(565));
         Assert.Equal(1f, Get<Image>(bar, "xpBarPredictedFill").fillAmount);
 
@@ -106,6 +113,25 @@ public class MetaTests : MetaTest
         Assert.Equal((3, 40), (XpManager.CurrentLevel, XpManager.CurrentExperience));
         Assert.Equal(("3", "40 / 300"), (Get<TextMeshProUGUI>(bar, "currentLevelText").text, Get<TextMeshProUGUI>(bar, "xpCounterText").text));
         Assert.Equal(40f / 300, Get<Image>(bar, "xpBarFill").fillAmount, 3);
+    }
+
+    [Fact]
+    public void ALostRunGivesXpInTheFullGameOnly()
+    {
+        foreach (bool demo in new[] { true, false })
+        {
+            Game();
+            Set(ConstantsManager.DemoConfig, ("isDemoVersion", demo));
+            XpPanel();
+            var defeat = Spawn<DefeatPanelDisplay>(("mainPanel", new GameObject()), ("realDeathPanel", new GameObject()),
+                ("undoButton", new GameObject("Undo", typeof(RectTransform)).GetComponent<RectTransform>()));
+            File.Delete(Path.Combine(DataPath, "global.dat"));
+
+            defeat.AcceptDefeat();
+            RunUntil(() => File.Exists(Path.Combine(DataPath, "global.dat")));
+
+            Assert.Equal(demo ? 0 : 188, XpManager.CurrentExperience);
+        }
     }
 
     [Fact]

@@ -1,4 +1,7 @@
+using System.Linq;
 using CardEffectsScripts.TalentsScripts.Items;
+using DisplayScripts;
+using UnityEngine;
 using Xunit;
 
 public class RetreatTests : ItemTest
@@ -54,6 +57,32 @@ public class RetreatTests : ItemTest
         Assert.Same(creature, Player.BoardCreatures[0]);
         Assert.Empty(Player.DiscardPile);
         Assert.Equal(1, whistle.NumberOfUsesLeft);
+    }
+
+    [Fact]
+    public void TheEnemysWhistleLeavesThePlayersUndoAsItWas()
+    {
+        Battle();
+        var retreated = Creature(Enemy, 0);
+        Creature(Enemy, 1);
+        var card = BoardDisplayManager.Instance.GetCardDisplayer(retreated);
+        card.transform.SetParent(new GameObject("Slot", typeof(RectTransform)).transform);
+        Set(card, ("buttonSelectedHandler", card.gameObject.AddComponent<ButtonSelectedHandler>()));
+        var arrow = new GameObject("Enemy arrow", typeof(RectTransform), typeof(LineRenderer));
+        arrow.SetActive(false);
+        Set(arrow.AddComponent<BezierLineArrow>(), ("arrowHeadPrefab", new GameObject("Arrow head")), ("textPanel", new GameObject()), ("arrowNodeNum", 8));
+        var upcoming = Set(new GameObject().AddComponent<UpcomingEnemyDisplayer>(), ("enemyRemainingCounterText", new GameObject().AddComponent<TMPro.TextMeshProUGUI>()));
+        upcoming.enabled = false;
+        Set(BoardDisplayManager.Instance, ("upcomingEnemyDisplayer", upcoming));
+        Set(whistle, ("enemyBezierArrow", arrow));
+        Spawn<InputManager>();
+        Spawn<SaveManager>(); // a new game's saves: the bestiary is not counted before the tutorial is done
+        battle.Progress = BattleManager.BattleProgress.Default; // the enemy's turn
+
+        Run(whistle.SimulateEnemyWhistle(retreated));
+
+        Assert.Single(battle.BattleState.BattleHistory.GetAllTurnsHistory()[0].turnActions.OfType<BattleHistory.LeaveBattleTurnAction>());
+        Assert.Empty(battle.BattleStateSnapshots);
     }
 
     [Fact]

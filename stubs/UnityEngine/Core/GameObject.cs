@@ -117,13 +117,12 @@ namespace UnityEngine
             return default;
         }
 
+        // The object it is called on is always searched; inactive children only with includeInactive.
         private IEnumerable<T> InChildren<T>(bool includeInactive)
         {
-            if (!includeInactive && !activeInHierarchy)
-            {
-                return Enumerable.Empty<T>();
-            }
-            return Components.OfType<T>().Concat(transform.Children.SelectMany(c => c.gameObject.InChildren<T>(includeInactive)));
+            return Components.OfType<T>().Concat(transform.Children
+                .Where(c => includeInactive || c.gameObject.activeInHierarchy)
+                .SelectMany(c => c.gameObject.InChildren<T>(includeInactive)));
         }
 
         internal static GameObject CloneTree(GameObject source, UnitySerialization.Copy copy)

@@ -7,6 +7,10 @@ namespace UnityEngine
     {
         private readonly Dictionary<string, object> properties = new Dictionary<string, object>();
 
+        internal Material()
+        {
+        }
+
         public Material(Material source)
         {
             name = source.name;

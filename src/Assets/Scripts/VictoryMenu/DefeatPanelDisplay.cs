@@ -74,9 +74,13 @@ public class DefeatPanelDisplay : MonoBehaviour
             RunTelemetry.SaveRunData(false);
         }
         SaveManager.DeleteRunSave();
-        int xpToEarn = XpManager.GetXpToEarn(false);
-        await ExperiencePanel.Instance.ShowPanel(xpToEarn);
-        await XpManager.GainXp(xpToEarn, ExperiencePanel.Instance.XpBar);
+        // As at the end of a won run, the demo gives no XP
+        if (!ConstantsManager.DemoConfig.IsDemoVersion)
+        {
+            int xpToEarn = XpManager.GetXpToEarn(false);
+            await ExperiencePanel.Instance.ShowPanel(xpToEarn);
+            await XpManager.GainXp(xpToEarn, ExperiencePanel.Instance.XpBar);
+        }
         await SaveManager.SaveGlobalDataToDisk();
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.InputSystem.UI.InputSystemUIInputModule: a plain stand-in, not Unity's code.
-// Navigation only: move, submit and cancel actions sent to the selected object; no pointer raycasts.
+// Navigation only: move, submit and cancel actions sent to the selected object; no pointer raycasts. It selects nothing
+// itself: the game's InputManager selects firstSelectedGameObject when the keyboard is first used.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.InputSystem.UI
@@ -31,12 +32,6 @@ namespace UnityEngine.InputSystem.UI
             EnableAction(m_MoveAction);
             EnableAction(m_SubmitAction);
             EnableAction(m_CancelAction);
-        }
-
-        public override void ActivateModule()
-        {
-            GameObject toSelect = eventSystem.currentSelectedGameObject;
-            eventSystem.SetSelectedGameObject(toSelect != null ? toSelect : eventSystem.firstSelectedGameObject, GetBaseEventData());
         }
 
         public override void Process()

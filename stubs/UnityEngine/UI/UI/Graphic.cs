@@ -9,9 +9,12 @@ namespace UnityEngine.UI
         [SerializeField] private Color m_Color = Color.white;
         [SerializeField] private bool m_RaycastTarget = true;
 
+        private static Material defaultGraphicMaterial;
+
+        // With none set, Unity's shared default UI material.
         public virtual Material material
         {
-            get => m_Material;
+            get => m_Material != null ? m_Material : defaultGraphicMaterial ??= new Material { name = "Default UI Material" };
             set => m_Material = value;
         }
 

@@ -244,7 +244,7 @@ public class RetreatWhistleManager : MonoBehaviour
 
         await UniTask.Delay(100);
 
-        DecisionManager.Instance.RequestRetreat(target, true);
+        DecisionManager.Instance.RequestRetreat(target, false);
 
         bezierArrowScript.useFakeMousePosition = false;
         targetCardDisplayer.ButtonSelectedHandler.ForceSelect = false;
