@@ -7,14 +7,6 @@ namespace UnityEngine.EventSystems
 
         public abstract void Process();
 
-        public virtual void ActivateModule()
-        {
-        }
-
-        public virtual void DeactivateModule()
-        {
-        }
-
         protected virtual BaseEventData GetBaseEventData() => new BaseEventData(eventSystem);
 
         protected static MoveDirection DetermineMoveDirection(float x, float y)

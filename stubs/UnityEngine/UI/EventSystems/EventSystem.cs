@@ -11,7 +11,6 @@ namespace UnityEngine.EventSystems
         [SerializeField] private bool m_sendNavigationEvents = true;
 
         private GameObject m_CurrentSelected;
-        private BaseInputModule m_CurrentInputModule;
 
         public static EventSystem current => m_EventSystems.Count > 0 ? m_EventSystems[0] : null;
 
@@ -55,11 +54,6 @@ namespace UnityEngine.EventSystems
 
         protected override void OnDisable()
         {
-            if (m_CurrentInputModule != null)
-            {
-                m_CurrentInputModule.DeactivateModule();
-                m_CurrentInputModule = null;
-            }
             m_EventSystems.Remove(this);
             base.OnDisable();
         }
@@ -70,30 +64,13 @@ namespace UnityEngine.EventSystems
             {
                 return;
             }
-            BaseInputModule module = null;
-            foreach (BaseInputModule candidate in GetComponents<BaseInputModule>())
+            foreach (BaseInputModule module in GetComponents<BaseInputModule>())
             {
-                if (candidate.IsActive())
+                if (module.IsActive())
                 {
-                    module = candidate;
+                    module.Process();
                     break;
                 }
-            }
-            if (module != m_CurrentInputModule)
-            {
-                if (m_CurrentInputModule != null)
-                {
-                    m_CurrentInputModule.DeactivateModule();
-                }
-                m_CurrentInputModule = module;
-                if (module != null)
-                {
-                    module.ActivateModule();
-                }
-            }
-            if (m_CurrentInputModule != null)
-            {
-                m_CurrentInputModule.Process();
             }
         }
     }
